@@ -1,0 +1,6 @@
+namespace Solsarel.Cnc.Cam;
+
+/// <summary>
+/// Direction of an arc segment.
+/// </summary>
+public enum ArcPathDirection { Clockwise, Counterclockise }

@@ -1,0 +1,7 @@
+namespace Solsarel.Cnc.Cam {
+	/// <summary>
+	/// Has no members yet.
+	/// </summary>
+	public class RotaryPartProfile {
+	}
+}

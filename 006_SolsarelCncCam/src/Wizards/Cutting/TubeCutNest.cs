@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using Solsarel.Core;
+using Solsarel.Core.Files;
+
+namespace Solsarel.Cnc.Cam.Wizards.Cutting
+{
+  /// <summary>
+  /// Reads and writes tube-cutting nests to files with the nest file extension.
+  /// </summary>
+  public class TubeCutNestSerializer : FileSerializer
+  {
+    public TubeCutNestSerializer(IObjectSerializer serializer)
+      : base(CamGlobalProperties.TubeCutNestFileExtensionDescriptor, serializer)
+    {
+    }
+  }
+
+  public partial class TubeCutNest : IFileSerializableObject
+  {
+    public double TubeDiameter { get; set; }
+    public double PartSpacing { get; set; }
+    public double LeadInLength { get; set; }
+    public double LeadOutLength { get; set; }
+    public double OvercutLength { get; set; }
+    public double LengthCorrection { get; set; }
+    public double CoolantDwellSeconds { get; set; }
+    public List<TubePart> Parts { get; set; }
+  }
+}

@@ -1,0 +1,22 @@
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Windows;
+using Solsarel.Tech.Plasma.Gui.Selection.WPF.Interface;
+using ReactiveUI;
+
+namespace Solsarel.Tech.Plasma.Gui.Selection.WPF.Interface
+{
+    /// <summary>
+    /// Interaction logic for CutSettingOverrideView.xaml
+    /// </summary>
+    public partial class CutSettingOverrideView : CutSettingOverrideViewBase
+    {
+        /// <summary>
+        /// Binds nothing; its contents rely on bindings declared in the XAML.
+        /// </summary>
+        public CutSettingOverrideView()
+        {
+            InitializeComponent();
+        }
+    }
+}

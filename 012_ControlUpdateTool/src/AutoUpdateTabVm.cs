@@ -1,0 +1,18 @@
+using Solsarel.Core.Gui;
+using Solsarel.Core.Gui.Tabs;
+using Solsarel.Core.ObjectGraph;
+
+namespace ControlUpdateTool
+{
+    /// <summary>
+    /// Tab wrapper that shows the auto-update view model under the "Automatic" title.
+    /// </summary>
+    public class AutoUpdateTabVm : TabVm
+    {
+        public AutoUpdateTabVm(VmBase viewModel) : base(viewModel)
+        {
+            Title = "Automatic";
+            IconKey = "Send";
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Text;
+
+namespace Solsarel.Mint.Updating.ChangeLogs
+{
+    /// <summary>
+    /// Release notes text, built once in the static constructor; not listed in ChangeLogList, so
+    /// not shown.
+    /// </summary>
+    public class ChangeLogV4_16_2 : IChangeLogEntry
+    {
+        private static string changeText_;
+        public string ChangeText { get { return changeText_; } }
+
+        static ChangeLogV4_16_2()
+        {
+            StringBuilder builder = new StringBuilder();
+            builder.AppendLine("--- Changes for MINT 4.16.2: ---");
+            builder.AppendLine("    * THC: Force THC turnoff when torch is disabled for invalid programs.");
+            builder.AppendLine("--- End MINT 4.16.2 ---");
+            changeText_ = builder.ToString();
+        }
+    }
+}

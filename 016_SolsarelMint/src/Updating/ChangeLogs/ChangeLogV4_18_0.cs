@@ -1,0 +1,23 @@
+using System.Text;
+
+namespace Solsarel.Mint.Updating.ChangeLogs
+{
+    /// <summary>
+    /// Release notes text, built once in the static constructor; not listed in ChangeLogList, so
+    /// not shown.
+    /// </summary>
+    public class ChangeLogV4_18_0 : IChangeLogEntry
+    {
+        private static string changeText_;
+        public string ChangeText { get { return changeText_; } }
+
+        static ChangeLogV4_18_0()
+        {
+            StringBuilder builder = new StringBuilder();
+            builder.AppendLine("--- Changes for MINT 4.18.0: ---");
+            builder.AppendLine("    * Add dedicated command support for drill covers");
+            builder.AppendLine("--- End MINT 4.18.0 ---");
+            changeText_ = builder.ToString();
+        }
+    }
+}

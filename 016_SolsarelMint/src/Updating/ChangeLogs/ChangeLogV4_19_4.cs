@@ -1,0 +1,25 @@
+using System.Text;
+
+namespace Solsarel.Mint.Updating.ChangeLogs
+{
+    /// <summary>
+    /// Release notes text, built once in the static constructor; not listed in ChangeLogList, so
+    /// not shown.
+    /// </summary>
+    public class ChangeLogV4_19_4 : IChangeLogEntry
+    {
+        private static string changeText_;
+        public string ChangeText { get { return changeText_; } }
+
+        static ChangeLogV4_19_4()
+        {
+            StringBuilder builder = new StringBuilder();
+            builder.AppendLine("--- Changes for MINT 4.19.4: ---");
+
+            builder.AppendLine("    * Correct arm firmware version");
+
+            builder.AppendLine("--- End MINT 4.19.4 ---");
+            changeText_ = builder.ToString();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Solsarel.Cnc.Machine.Automatic.Gui
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class GenerateNcProgramRestartCommand
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Solsarel.Cnc.Machine.Automatic
+{
+    /// <summary>
+    /// Carries no data.
+    /// </summary>
+    public class MachineResetCommand
+    {
+    }
+}

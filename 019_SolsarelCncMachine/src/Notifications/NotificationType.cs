@@ -1,0 +1,13 @@
+namespace Solsarel.Cnc.Machine.Notifications
+{
+    /// <summary>
+    /// None stands for no notification kind.
+    /// </summary>
+    public enum NotificationType
+    {
+        None,
+        Error,
+        Text,
+        Display
+    }
+}

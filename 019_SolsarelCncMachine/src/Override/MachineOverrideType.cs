@@ -1,0 +1,9 @@
+namespace Solsarel.Cnc.Machine.Override
+{
+    public enum MachineOverrideType
+    {
+        Rapid,
+        Feed,
+        SpindleSpeed
+    }
+}

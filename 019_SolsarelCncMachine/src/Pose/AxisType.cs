@@ -1,0 +1,11 @@
+namespace Solsarel.Cnc.Machine.Pose
+{
+    /// <summary>
+    /// The axis type decides whether a value uses the linear or the angular unit.
+    /// </summary>
+    public enum AxisType
+    {
+        Linear,
+        Angular
+    }
+}
