@@ -608,7 +608,7 @@ namespace Bellefen.ProtocolBuffers
       /// changing both together.
       /// </summary>
       [global::ProtoBuf.ProtoMember(580, Name = @"exec_plugin_call")]
-      public Bellefen.ProtocolBuffers.EmcExecPluginCa1l ExecPluginCall { get; set; }
+      public Bellefen.ProtocolBuffers.EmcExecPluginCall ExecPluginCall { get; set; }
 
       [global::ProtoBuf.ProtoMember(590, Name = @"io_plugin_call")]
       public Bellefen.ProtocolBuffers.EmcIoPluginCall IoPluginCall { get; set; }

@@ -70,7 +70,7 @@ namespace Solsarel.Cnc.Plasma
 
             var fdr = dialogService_.ShowFileDialog
             (
-                new DialogDescriptorFiles("Save " + SupportedExtensions.FileTypeDescription, SupportedExtensions, FileDialogType.Save)
+                new DialogDescriptorFiles("Save " + SupportedExtensions.FileTypeDescription, SupportedExtensions, FileDialogType.SaveFileDialog)
             );
 
             // A null result or Cancel leaves the log stopped and unsaved; it is not restarted.

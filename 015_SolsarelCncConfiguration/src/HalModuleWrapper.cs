@@ -15,7 +15,7 @@ namespace Solsarel.Cnc.Configuration
         /// Instanced modules name themselves from arg; otherwise "INST" in the prefix becomes the
         /// instance number, so prefix "pid.INST" with instance 2 gives "pid.2".
         /// </summary>
-        public string GetInstanceName(object arg)
+        public string GetInstanceName(object arg = null)
         {
             if (Module is IHalInstancedModule instanced) return instanced.GetInstanceName(arg);
             return Module.InstancePrefix.Replace("INST", InstanceNumber.ToString());

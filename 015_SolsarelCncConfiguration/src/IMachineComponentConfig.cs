@@ -1,4 +1,3 @@
-using Solsarel.Core.Global.Constraints;
 using Solsarel.Core.Gui;
 using Newtonsoft.Json;
 

@@ -6,7 +6,6 @@ using System.Text;
 using Solsarel.Core;
 using Solsarel.Core.Gui;
 using Solsarel.Core.Units;
-using Solsarel.Cnc.Configuration.Project;
 using Newtonsoft.Json;
 
 namespace Solsarel.Cnc.Configuration

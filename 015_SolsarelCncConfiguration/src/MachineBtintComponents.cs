@@ -69,34 +69,34 @@ namespace Solsarel.Cnc.Configuration {
 		public MachineGpioConfig TorchBreakLoopbackGpio { get; set; }
 
 		public MachineBtintConfig(
-			int arcOkMotionNum,
-			int progArcVoltageMotionNum,
+			int arcokMotionNum,
+			int programArcVoltageMotionNum,
 			int thcEnableMotionNum,
 			int torchEnableMotionNum,
-			double thcMinVolt,
+			double thcMinVoltage,
 			string dryRunNet,
-			MachineGpioConfig arcokGpio,
+			MachineGpioConfig arcOkGpio,
 			MachineGpioConfig torchIsOnInputGpio,
 			MachineGpioConfig torchEnableGpio,
 			MachineGpioConfig torchBreakGpio,
-			MachineGpioConfig torchBreakLoopGpio
+			MachineGpioConfig torchBreakLoopbackGpio
 			)
         {
 			// The motion numbers are written as two-digit indices below, for example 2 becomes
 			// "motion.digital-in-02".
-			this.ArcOkMotionNum = new TitledProperty<int>($"Arc Ok Motion Number", arcOkMotionNum);
-			this.ProgramArcVoltageMotionNum = new TitledProperty<int>($"Arc Voltage Motion Number", progArcVoltageMotionNum);
+			this.ArcOkMotionNum = new TitledProperty<int>($"Arc Ok Motion Number", arcokMotionNum);
+			this.ProgramArcVoltageMotionNum = new TitledProperty<int>($"Arc Voltage Motion Number", programArcVoltageMotionNum);
 			this.ThcEnableMotionNum = new TitledProperty<int>($"THC Enable Motion Number", thcEnableMotionNum);
 			this.TorchEnableMotionNum = new TitledProperty<int>($"Torch Enable Motion Number", torchEnableMotionNum);
-			this.ThcMinVoltage = new TitledProperty<double>($"THC Min Voltage", thcMinVolt);
+			this.ThcMinVoltage = new TitledProperty<double>($"THC Min Voltage", thcMinVoltage);
 
 			this.DryRunNet = new TitledProperty<string>($"Dry Run Net", dryRunNet);
 
 			// A GPIO whose GpioNum is negative is treated as unassigned and left null, so it is
 			// neither wired nor saved. This means a negative number does not survive a save and
 			// reload.
-			if(arcokGpio != null && arcokGpio.GpioNum.Value >= 0) {
-				this.ArcOkGpio = arcokGpio;
+			if(arcOkGpio != null && arcOkGpio.GpioNum.Value >= 0) {
+				this.ArcOkGpio = arcOkGpio;
 			}
 			if(torchIsOnInputGpio != null && torchIsOnInputGpio.GpioNum.Value >= 0) {
 				this.TorchIsOnInputGpio = torchIsOnInputGpio;
@@ -107,8 +107,8 @@ namespace Solsarel.Cnc.Configuration {
 			if(torchBreakGpio != null && torchBreakGpio.GpioNum.Value >= 0) {
 				this.TorchBreakGpio = torchBreakGpio;
 			}
-			if(torchBreakLoopGpio != null && torchBreakLoopGpio.GpioNum.Value >= 0) {
-				this.TorchBreakLoopbackGpio = torchBreakLoopGpio;
+			if(torchBreakLoopbackGpio != null && torchBreakLoopbackGpio.GpioNum.Value >= 0) {
+				this.TorchBreakLoopbackGpio = torchBreakLoopbackGpio;
 			}
 
 			// Add the module update to the servo thread function
@@ -276,17 +276,17 @@ namespace Solsarel.Cnc.Configuration {
 		/// </summary>
 		public static MachineBtintConfig GetDefaultConfig() {
 			return new MachineBtintConfig(
-				arcOkMotionNum: 2,
-				progArcVoltageMotionNum: 0,
+				arcokMotionNum: 2,
+				programArcVoltageMotionNum: 0,
 				thcEnableMotionNum: 1,
 				torchEnableMotionNum: 2,
-				thcMinVolt: 25.0,
+				thcMinVoltage: 25.0,
 				dryRunNet: "dry-run",
-				arcokGpio: null,
+				arcOkGpio: null,
 				torchIsOnInputGpio: null,
 				torchEnableGpio: null,
 				torchBreakGpio: null,
-				torchBreakLoopGpio: null
+				torchBreakLoopbackGpio: null
 				);
 		}
 
@@ -320,17 +320,17 @@ namespace Solsarel.Cnc.Configuration {
 			var torchBreakGpio = JsonHelpers.ReadProperty<MachineGpioConfig>(j, nameof(MachineBtintConfig.TorchBreakGpio));
 			var torchBreakLoopGpio = JsonHelpers.ReadProperty<MachineGpioConfig>(j, nameof(MachineBtintConfig.TorchBreakLoopbackGpio));
 
-			var val = new MachineBtintConfig(arcOkMotionNum: arcOkMotionNum,
-				progArcVoltageMotionNum: progArcVoltageMotionNum,
+			var val = new MachineBtintConfig(arcokMotionNum: arcOkMotionNum,
+				programArcVoltageMotionNum: progArcVoltageMotionNum,
 				thcEnableMotionNum: thcEnableMotionNum,
 				torchEnableMotionNum: torchEnableMotionNum,
-				thcMinVolt: thcMinVoltage,
+				thcMinVoltage: thcMinVoltage,
 				dryRunNet:dryRunNetName,
-				arcokGpio: arcokGpio,
+				arcOkGpio: arcokGpio,
 				torchIsOnInputGpio: torchIsOnInputGpio,
 				torchEnableGpio: torchEnableGpio,
 				torchBreakGpio: torchBreakGpio,
-				torchBreakLoopGpio: torchBreakLoopGpio
+				torchBreakLoopbackGpio: torchBreakLoopGpio
 				);
 
 			return val;

@@ -19,7 +19,7 @@ namespace Solsarel.Cnc.Configuration
         public TitledProperty<bool> InvertOutput { get; }
         public TitledProperty<string> GpioInstanceOverride { get; }
 
-        public MachineGpioConfig(int gpio, bool isOutput, bool invertOutput, string gpioInstanceOverride)
+        public MachineGpioConfig(int gpio, bool isOutput, bool invertOutput, string gpioInstanceOverride = "")
         {
             this.GpioNum = new TitledProperty<int>("Gpio Number", gpio);
             this.IsOutput = new TitledProperty<bool>("Is Output", isOutput);

@@ -297,8 +297,8 @@ namespace Solsarel.Cnc.Configuration
                             ProbeActivateGpio.GetHalGpioTag(actGpio),
                             ActivationEmergencyPolicy.Value,
                             commonComponents.DeviceOutputs,
-                            emergencyEnableNet: null,
-                            manualOverrideEmergency: false,
+                            commandValidNet: null,
+                            initialValue: false,
                             manualOverrideEnabled: ActivationManualOverrideEnabled.Value);
                     }
                 }
@@ -382,18 +382,18 @@ namespace Solsarel.Cnc.Configuration
             if (templates.TryGetTemplate(ProbeOnKindId, out probeOnBody))
             {
                 yield return new MachineSystemNcFileConfig(
-                    name:           FormattableString.Invariant($"{HalSafeName}_probe_on.ngc"),
-                    builtIn:        false,
-                    fileContent:    Substitute(probeOnBody));
+                    filename:       FormattableString.Invariant($"{HalSafeName}_probe_on.ngc"),
+                    overrideBase:   false,
+                    fileContents:   Substitute(probeOnBody));
             }
 
             string probeOffBody;
             if (templates.TryGetTemplate(ProbeOffKindId, out probeOffBody))
             {
                 yield return new MachineSystemNcFileConfig(
-                    name:           FormattableString.Invariant($"{HalSafeName}_probe_off.ngc"),
-                    builtIn:        false,
-                    fileContent:    Substitute(probeOffBody));
+                    filename:       FormattableString.Invariant($"{HalSafeName}_probe_off.ngc"),
+                    overrideBase:   false,
+                    fileContents:   Substitute(probeOffBody));
             }
         }
 
@@ -416,7 +416,7 @@ namespace Solsarel.Cnc.Configuration
         {
             if (!HasSeparateActuationPath())
             {
-                return FormattableString.Invariant(
+                return string.Concat(
                       $"    M64 P{DigitalOutputIndex} (Activate and arm probe)\r\n"
                     + $"    G04 P{FormatActivationDwellSeconds()} (Dwell for actuator settle)\r\n"
                     + "    M66 E0 L0 (Queue-buster: sync before returning to caller)");
@@ -424,7 +424,7 @@ namespace Solsarel.Cnc.Configuration
 
             // The probe stays disarmed while the actuator deploys and settles, and is armed only
             // after the sync, so it does not trip on deploy motion.
-            return FormattableString.Invariant(
+            return string.Concat(
                   $"    M65 P{DigitalOutputIndex} (Disarm probe during actuator settle)\r\n"
                 + $"    M64 P{ActuateDigitalOutputIndex} (Deploy probe actuator)\r\n"
                 + $"    G04 P{FormatActivationDwellSeconds()} (Dwell for actuator settle)\r\n"
@@ -437,14 +437,14 @@ namespace Solsarel.Cnc.Configuration
         {
             if (!HasSeparateActuationPath())
             {
-                return FormattableString.Invariant(
+                return string.Concat(
                       $"    M65 P{DigitalOutputIndex} (Deactivate probe)\r\n"
                     + $"    G04 P{FormatActivationDwellSeconds()} (Dwell for actuator settle)\r\n"
                     + "    M66 E0 L0 (Queue-buster: sync before returning to caller)");
             }
 
             // Disarming comes before retract so the retract motion cannot register as a trip.
-            return FormattableString.Invariant(
+            return string.Concat(
                   $"    M65 P{DigitalOutputIndex} (Disarm probe before retract)\r\n"
                 + $"    M65 P{ActuateDigitalOutputIndex} (Retract probe actuator)\r\n"
                 + $"    G04 P{FormatActivationDwellSeconds()} (Dwell for actuator settle)\r\n"

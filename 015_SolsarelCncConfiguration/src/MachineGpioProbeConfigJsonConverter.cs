@@ -1,4 +1,5 @@
 using System;
+using Solsarel.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

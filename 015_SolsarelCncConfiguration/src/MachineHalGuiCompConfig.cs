@@ -28,7 +28,7 @@ namespace Solsarel.Cnc.Configuration
         public IReadOnlyCollection<MachineHalGuiPinConfig> Pins => pins_.AsReadOnly();
         private readonly List<MachineHalGuiPinConfig> pins_ = new List<MachineHalGuiPinConfig>();
 
-        public MachineHalGuiCompConfig(string name, IEnumerable<MachineHalGuiPinConfig> pins)
+        public MachineHalGuiCompConfig(string name, params IEnumerable<MachineHalGuiPinConfig> pins)
         {
             // Set name from options....
             Name = new TitledProperty<string>("Name", name);

@@ -23,7 +23,7 @@ namespace Solsarel.Cnc.Configuration
 
         public MachineGpioConfig ChildGpio { get; }
 
-        public MachineHalGuiPinConfig(string name, string net, string pinType, bool isOutput, MachineGpioConfig childGpio = null, string childOverride = null)
+        public MachineHalGuiPinConfig(string name, string net, string pinType, bool isOutput = false, MachineGpioConfig childGpio = null, string childOverride = null)
         {
             // Set properties....
             Name = new TitledProperty<string>("Name", name);

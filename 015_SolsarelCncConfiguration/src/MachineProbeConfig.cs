@@ -370,7 +370,7 @@ public class MachineProbeConfig : IMachineComponentConfig
         {
             yield return new MachineSystemNcFileConfig(
                 WorkProbeOffsetFilename,
-                parametricOnlyErrorStops: false,
+                overrideBase: false,
                 SubstituteWorkProbeOffset(offsetTemplate, workProbe));
         }
 
@@ -427,7 +427,7 @@ public class MachineProbeConfig : IMachineComponentConfig
             var wrapperName = FormattableString.Invariant($"{filenamePrefix}_{cycle.CycleName}");
             yield return new MachineSystemNcFileConfig(
                 FormattableString.Invariant($"{wrapperName}.ngc"),
-                parametricOnlyErrorStops: false,
+                overrideBase: false,
                 SubstituteProbeCycleWrapper(wrapperTemplate, probe, wrapperName, familyTitle, cycle, wCompensation));
         }
     }

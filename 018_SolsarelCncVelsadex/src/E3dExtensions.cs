@@ -45,14 +45,14 @@ namespace Solsarel.Cnc.Velsadex
 			{
 				// Positive and negative variants share one viewer plane, so the direction of the
 				// work plane is lost here.
-				case NcInterpPlane.XyPositive:
-				case NcInterpPlane.XyNegative:
+				case NcInterpPlane.XY:
+				case NcInterpPlane.XYRotary:
 					return Plane.XY;
-				case NcInterpPlane.ZxPositive:
-				case NcInterpPlane.ZxNegative:
+				case NcInterpPlane.ZX:
+				case NcInterpPlane.ZXRotary:
 					return Plane.XZ;
-				case NcInterpPlane.YzPositive:
-				case NcInterpPlane.YzNegative:
+				case NcInterpPlane.YZ:
+				case NcInterpPlane.YZRotary:
 					return Plane.YZ;
 				// Any plane not listed throws rather than falling back to a default plane.
 				default:

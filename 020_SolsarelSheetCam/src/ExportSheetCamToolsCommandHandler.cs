@@ -64,7 +64,7 @@ namespace Solsarel.SheetCam
 			if (workspace_.ActiveDocument == null) return;
 			var dialogResult = dialogService_.ShowFileDialog(new DialogDescriptorFiles(
 				"Export SheetCam Tool Files ",
-				FileDescriptor, FileDialogType.SaveFile));
+				FileDescriptor, FileDialogType.SaveFileDialog));
 
 			if ((dialogResult == null) || (dialogResult.Result == DialogResult.Cancel)) return;
 			// The chosen file path is used as a parent directory, not as a file; the tool files go

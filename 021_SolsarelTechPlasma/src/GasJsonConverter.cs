@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
-using static Solsarel.Core.JsonHelpers;
+using Solsarel.Core;
 
 namespace Solsarel.Tech.Plasma
 {
@@ -39,13 +39,13 @@ namespace Solsarel.Tech.Plasma
             // Loads the whole object first so properties can be read in any order and absent ones
             // fall back to defaults.
             JObject jsonDefinition = JObject.Load(reader);
-            int id = ReadProperty(jsonDefinition, "Id", 0);
+            int id = jsonDefinition.ReadProperty("Id", 0);
             // A missing, zero or negative Id yields null rather than a Gas, so callers must expect
             // null for an unidentified entry.
             if (id <= 0) return null;
-            int rev = ReadProperty(jsonDefinition, "Revision", 0);
-            string name = ReadProperty(jsonDefinition, "Name", string.Empty);
-            string abbreviation = ReadProperty(jsonDefinition, "Abbreviation", string.Empty);
+            int rev = jsonDefinition.ReadProperty("Revision", 0);
+            string name = jsonDefinition.ReadProperty("Name", string.Empty);
+            string abbreviation = jsonDefinition.ReadProperty("Abbreviation", string.Empty);
             return new Gas(id, rev, name, abbreviation);
         }
         #endregion
@@ -62,12 +62,12 @@ namespace Solsarel.Tech.Plasma
             // Anything that is not a Gas writes nothing at all, not even an empty object.
             if (!(value is Gas gas)) return;
             writer.WriteStartObject();
-            WriteProperty(writer, "Id", gas.Id, null);
-            WriteProperty(writer, "Revision", gas.Revision, null);
+            writer.WriteProperty("Id", gas.Id, null);
+            writer.WriteProperty("Revision", gas.Revision, null);
             // Name and Abbreviation are trimmed on write only; values read back keep whatever
             // whitespace the JSON held.
-            WriteProperty(writer, "Name", gas.Name?.Trim(), null);
-            WriteProperty(writer, "Abbreviation", gas.Abbreviation?.Trim(), null);
+            writer.WriteProperty("Name", gas.Name?.Trim(), null);
+            writer.WriteProperty("Abbreviation", gas.Abbreviation?.Trim(), null);
             writer.WriteEndObject();
         }
         #endregion

@@ -1,5 +1,4 @@
 using DynamicData;
-using Solsarel.Core.Observables;
 using System.ComponentModel;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;

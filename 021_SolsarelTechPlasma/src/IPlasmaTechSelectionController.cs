@@ -1,7 +1,5 @@
 using DynamicData;
 using Solsarel.Core;
-using Solsarel.Core.DesignData;
-using Solsarel.Core.Observables;
 using Solsarel.Core.Units;
 using System.ComponentModel;
 using System.Reactive.Concurrency;

@@ -1,4 +1,3 @@
-using Solsarel.Core.DesignData;
 using Solsarel.Core.Units;
 using System.ComponentModel;
 

@@ -1,5 +1,6 @@
 using System;
 using Solsarel.Core;
+using Solsarel.Core.Unique;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq;

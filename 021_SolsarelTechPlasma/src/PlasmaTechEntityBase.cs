@@ -58,6 +58,13 @@ namespace Solsarel.Tech.Plasma
 
         }
 
+        public CutSetting(CutSetting other) :
+            this(other.Id, other.Revision, other.MaterialThickness, other.Quality, other.PierceHeight,
+                other.PierceDelay, other.CutHeight, other.CutFeed, other.Voltage, other.Kerf,
+                other.RapidHeight, other.RPlane, other.Current, other.PlasmaPressure, other.ShieldPressure)
+        {
+        }
+
         /// <summary>
         /// Only the length and speed values are multiplied: pierce heights, cut height, feed, kerf,
         /// rapid height and RPlane. Delay, voltage and current stay as they are. With scale 25.4, a

@@ -7,6 +7,8 @@ using Solsarel.Core.Unique;
 using Solsarel.Core.Units;
 using Newtonsoft.Json;
 using System.Reactive.Linq; 
+using System.Linq;
+using Solsarel.Core;
 
 namespace Solsarel.Tech.Plasma
 {
@@ -116,6 +118,45 @@ namespace Solsarel.Tech.Plasma
 
         public CutSetting GetSettingByReference(PlasmaEntryReference key)
         {
+            return FindSettingByReference(key, out _, out _);
+        }
+
+        /// <summary>
+        /// The first setting of a table whose material (name or abbreviation), process (when the
+        /// reference names one) and a consumable group match the reference, at its thickness and,
+        /// when the reference names one, its quality; names compare ignoring case and whitespace.
+        /// </summary>
+        internal CutSetting FindSettingByReference(PlasmaEntryReference key, out CutSettingTable table, out ConsumableGroup group)
+        {
+            table = null;
+            group = null;
+            if (key == null)
+            {
+                return null;
+            }
+
+            foreach (var t in CutSettingTables.Entities.Items)
+            {
+                if (t.Material == null || !(t.Material.Name.CompareLowerNoWhitespace(key.Material) || t.Material.Abbreviation.CompareLowerNoWhitespace(key.Material)))
+                {
+                    continue;
+                }
+                if (!string.IsNullOrEmpty(key.Process) && !(t.PlasmaProcess?.Name.CompareLowerNoWhitespace(key.Process) ?? false))
+                {
+                    continue;
+                }
+                var g = t.ConsumableGroups?.Entities.Items.FirstOrDefault(x => x.Name.CompareLowerNoWhitespace(key.ConsumableGroupAlias));
+                var setting = t.CutSettings?.Entities.Items
+                    .Where(x => x.MaterialThickness.IsEqual(key.Thickness, CutSetting.CUT_EQUALITY_SCALED_VARIANCE) && (key.Quality < 0 || x.Quality == key.Quality))
+                    .OrderBy(x => x.Quality)
+                    .FirstOrDefault();
+                if (g != null && setting != null)
+                {
+                    table = t;
+                    group = g;
+                    return setting;
+                }
+            }
             return null;
         }
 

@@ -72,6 +72,15 @@ namespace Solsarel.Tech.Plasma
         writer.WriteEndObject();
       }
 
+      if(src.ConsumableGroup != null)
+      {
+        writer.WritePropertyName(nameof(ThcEdgeDetectSettingTable.ConsumableGroup));
+        writer.WriteStartObject();
+        writer.WritePropertyName(nameof(ConsumableGroup.Id));
+        serializer.Serialize(writer, src.ConsumableGroup.Id, typeof(Int32));
+        writer.WriteEndObject();
+      }
+
       // A null or empty repository omits the key, and ReadJson then builds an empty repository.
       if(src.EdgeDetectSettings != null && src.EdgeDetectSettings.Count > 0)
       {

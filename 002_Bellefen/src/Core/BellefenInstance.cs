@@ -12,7 +12,20 @@ namespace Bellefen.Core
         public IObservableCache<ServiceDescriptor, string> Services { get; }
         public string Hostname { get; }
         public string IpAddress { get; }
-        public string Uuid { get; }
+        public string Uuid { get; set; }
+
+        /// <summary>
+        /// Frames expected per message on the launcher and log channels.
+        /// </summary>
+        public const int TopiclessRequest = 1;
+
+        /// <summary>
+        /// An instance not found yet: it lists no services.
+        /// </summary>
+        public BellefenInstance()
+        {
+            Services = new SourceCache<ServiceDescriptor, string>(svc => svc.Name).AsObservableCache();
+        }
 
         public BellefenInstance(string hostname, string ip, string uuid, IObservableCache<ServiceDescriptor, string> broadcastServicesCache)
         {

@@ -71,7 +71,10 @@ namespace Bellefen.Core
    {
       Degree,
       Radian,
-      Grad
+      Grad,
+
+      // Another spelling callers use.
+      Degrees = Degree
    }
 
     public enum TimeUnits
@@ -162,7 +165,35 @@ namespace Bellefen.Core
       Executed,
       Completed,
       Error,
-      TimedOut
+      TimedOut,
+
+      // Other spellings callers use. The service reports Executed (the ticket's acknowledgement)
+      // and then Completed or Error; AutoController leaves Fail alone while it waits for Done, so
+      // Fail is that acknowledgement. RCS_EXEC ends an incremental jog when reported and is not
+      // the acknowledgement (the next queued jog waits for RCS_DONE): the service never reports it.
+      Done = Completed,
+      CompleteSuccess = Completed,
+      CommandCompleted = Completed,
+      RCS_DONE = Completed,
+      RECEIVED = Completed,
+      Executing = Executed,
+      CommandExecuted = Executed,
+      RecievedAck = Executed,
+      Fail = Executed,
+      ERROR = Error,
+      CommandError = Error,
+      Rejected = Error,
+      RCS_ERROR = Error,
+      CommandAborted = Aborted,
+      AbortedByMessage = Aborted,
+      AbortedByTask = Aborted,
+      RCS_CANCELLED = Aborted,
+      Timeout = TimedOut,
+      CommandTimedOut = TimedOut,
+      EXPIRED = TimedOut,
+      Unknown = None,
+      RCS_UNKNOWN = None,
+      RCS_EXEC = 100
    }
 
    // At present the HAL types as reported in the machine status are not interfered with, but this approach is likely to be expanded
@@ -188,14 +219,25 @@ namespace Bellefen.Core
       Cartesian,
       LegacyCartesion,
       Pose,
-      LegacyPose
+      LegacyPose,
+
+      // Other spellings callers use.
+      Unsigned = U32,
+      FLOATING_POINT = Float
    }
 
    public enum HalPinDirection
    {
       In,
       Out,
-      IO
+      IO,
+
+      // Other spellings callers use: a GUI pin drives halui (out) or reads it (in).
+      Input = In,
+      HaluiToGui = In,
+      OUT = Out,
+      HalOut = Out,
+      GuiToHalui = Out
    }
 
    public enum HalParamDirection

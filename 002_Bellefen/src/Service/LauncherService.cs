@@ -322,8 +322,8 @@ namespace Bellefen.Service
         /// </summary>
         private void LostService() {
             Ready = false;
-            launcherChannel_.Close(retry: true);
-            launchercmdChannel_.Close(retry: true);
+            launcherChannel_.Close(true);
+            launchercmdChannel_.Close(true);
             launchers_.Clear();
         }
 

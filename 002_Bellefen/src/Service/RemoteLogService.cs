@@ -128,7 +128,7 @@ namespace Bellefen.Service
         /// </summary>
         private void LostService() {
             Ready = false;
-            logChannel_.Close(retry: true);
+            logChannel_.Close(true);
         }
 
         public void Dispose() {

@@ -70,7 +70,7 @@ namespace Solsarel.Cnc.Interp.Gui
                             Title = Path.GetFileName(docFile);
                         // NcCodeVisible is only ever set to true here; unloading a program or
                         // switching to an unloaded one leaves the code pane visible.
-                        if (doc != null && doc.InterpCode != InterpretationCode.NotLoaded)
+                        if (doc != null && doc.InterpCode != NcInterpCode.None)
                             NcCodeVisible = true;
                     })
                     .DisposeWith(disposables);

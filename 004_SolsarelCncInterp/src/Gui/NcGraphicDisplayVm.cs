@@ -63,7 +63,7 @@ namespace Solsarel.Cnc.Interp.Gui
                         BuildRenderLists(x);
                         // Any loaded document gets the prefix plus its error text, even when that
                         // text is empty; only a missing or unloaded document clears the message.
-                        if (x != null && x.InterpCode != InterpretationCode.NotLoaded)
+                        if (x != null && x.InterpCode != NcInterpCode.None)
                             InterpErrorMsg = Translator.Translate(SIM_ERR_PREFIX) + x.InterpErrorMessage;
                         else
                             InterpErrorMsg = string.Empty; 
@@ -79,7 +79,7 @@ namespace Solsarel.Cnc.Interp.Gui
         /// </summary>
         void BuildRenderLists(NcProgram activeDocument)
         {
-            if (activeDocument != null && activeDocument.RunType != ProgramRunType.Full)
+            if (activeDocument != null && activeDocument.RunType != NcProgramRunType.Main)
             {
                 if (activeDocument.RestartSourceProgram == null)
                     return;

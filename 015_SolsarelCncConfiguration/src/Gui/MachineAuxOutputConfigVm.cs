@@ -4,7 +4,6 @@ using System.ComponentModel;
 using DynamicData;
 using DynamicData.Binding;
 using Solsarel.Core.Gui;
-using Solsarel.Core.Gui.Converters;
 using ReactiveUI;
 using System.Reactive;
 using System.Reactive.Disposables;

@@ -57,7 +57,7 @@ namespace Solsarel.Cnc.Configuration.Gui
 					if (thcminvolt.IsEqual(Model.ThcMinVoltage.Value, MachineBtintConfig.BTINT_SCALED_VAR)) { return; }
 					// The config has only this one value, so nothing else needs to be carried
 					// over.
-					Model = new MachineBtintFpgaConfig(thcMinVoltage: thcminvolt);
+					Model = new MachineBtintFpgaConfig(thcMinVolt: thcminvolt);
 				}, disposables, 250);
 
 				// Watch for Model updates.

@@ -115,7 +115,7 @@ namespace Solsarel.Cnc.Configuration.Gui
                 .Select(x => x != null)
                 .ObserveOn(SchedulerProvider.Dispatcher);
             DeleteOutput = ReactiveCommand
-                .Create(() => outputsList_.Remove(selectedChild_ as MachinePositionDependentOutputConfigVm), canDeleteObs)
+                .Create(() => { outputsList_.Remove(selectedChild_ as MachinePositionDependentOutputConfigVm); }, canDeleteObs)
                 .DisposeWith(cleanup_);
         }
 

@@ -3,6 +3,7 @@ namespace Solsarel.Cnc.Configuration.Gui;
 using Solsarel.Cnc.Configuration;
 using Solsarel.Core.Gui;
 using ReactiveUI;
+using DynamicData;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -139,7 +139,7 @@ namespace Solsarel.Cnc.Configuration.Gui
 				NameVm.Value = config.Name.Value;
 				// HierarchicalName reads the name box, so it needs an explicit change notice
 				// whenever the box is set.
-				RaisePropertyChanged(nameof(HierarchicalName));
+				this.RaisePropertyChanged(nameof(HierarchicalName));
 			}
 		}
 

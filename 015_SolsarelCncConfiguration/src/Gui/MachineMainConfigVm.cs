@@ -7,7 +7,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
-using Solsarel.Core.Data;
 using Solsarel.Core.Gui;
 using DynamicData;
 using DynamicData.Binding;

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Solsarel.Core;
+using Solsarel.Core.Files;
 using Solsarel.Core.Gui;
 using Solsarel.Core.Reactive;
 using ReactiveUI;

@@ -4,7 +4,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Solsarel.Core;
 using Solsarel.Core.Gui;
-using Solsarel.Core.Logging;
 using Solsarel.Core.Reactive;
 using Solsarel.Core.Translation;
 using ReactiveUI;

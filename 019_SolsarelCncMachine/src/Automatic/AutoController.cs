@@ -378,7 +378,7 @@ namespace Solsarel.Cnc.Machine.Automatic
 
             var runTypeObs = Observable.Publish(
                 this.WhenAnyValue(x => x.ncWorkspace_.ActiveDocument)
-                .Select(x => x?.RunType ?? NcProgramRunType.Normal)
+                .Select(x => x?.RunType ?? NcProgramRunType.Main)
                 .Do(x => RunType = x)
                 .ObserveOn(Scheduler.Immediate),
                 RunType);
@@ -533,7 +533,7 @@ namespace Solsarel.Cnc.Machine.Automatic
                                 ProgramRunState = new AutoControlRunStateTransition(
                                     AutoControlRunState.Idle,
                                     ProgramRunState.CurrentState);
-                                if (active.RunType != NcProgramRunType.Normal)
+                                if (active.RunType != NcProgramRunType.Main)
                                 {
                                     ncWorkspace_.RevertToMain(null);
                                 }
@@ -573,7 +573,7 @@ namespace Solsarel.Cnc.Machine.Automatic
                 {
                     ProgramRunState = new AutoControlRunStateTransition(
                         ncWorkspace_.ActiveDocument.RunType ==
-                            NcProgramRunType.Normal ?
+                            NcProgramRunType.Main ?
                             AutoControlRunState.Running :
                             AutoControlRunState.RunningRestart,
                         ProgramRunState.CurrentState);
@@ -653,7 +653,7 @@ namespace Solsarel.Cnc.Machine.Automatic
             if (task_.TaskPaused > 0)
             {
                 var next = ncWorkspace_.ActiveDocument.RunType ==
-                    NcProgramRunType.Normal ?
+                    NcProgramRunType.Main ?
                     AutoControlRunState.Running :
                     AutoControlRunState.RunningRestart;
 
@@ -682,7 +682,7 @@ namespace Solsarel.Cnc.Machine.Automatic
                 // lifecycle handler may veto, then Auto mode is set. The workspace is locked only
                 // after the mode change is Done, just before the run command.
                 var next = ncWorkspace_.ActiveDocument.RunType ==
-                    NcProgramRunType.Normal ?
+                    NcProgramRunType.Main ?
                     AutoControlRunState.Starting :
                     AutoControlRunState.StartingRestart;
 

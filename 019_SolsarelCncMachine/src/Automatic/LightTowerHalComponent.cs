@@ -18,7 +18,7 @@ namespace Solsarel.Cnc.Machine.Automatic
     /// configuration connects to.
     /// </summary>
     public LightTowerHalComponent() :
-      base(ComponentName, registerBlindly:true)
+      base(ComponentName, autoReady: true)
     {
       var greenPin = new HalPin("green", HalValueType.Bit, HalPinDirection.HalOut);
       GreenLight = new HalBitOutput(greenPin);

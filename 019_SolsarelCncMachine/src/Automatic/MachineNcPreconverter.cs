@@ -371,7 +371,7 @@ namespace Solsarel.Cnc.Machine.Automatic
                 if (interp.ContinueParsingUntilNextMotion(ref block) == NcInterpCode.Complete && block != null)
                 {
                     //put all normal code into the queue
-                    for (; lineIndex < block.LineNumber; lineIndex++)
+                    for (; lineIndex < block.LineNumber - 1; lineIndex++)
                     {
                         queue.Add(originalContents[lineIndex]);
                     }

@@ -5,8 +5,6 @@ using Solsarel.Cnc.Machine.Io;
 using Solsarel.Cnc.Machine.Pose;
 using Solsarel.Core;
 using Solsarel.Core.Command;
-using Solsarel.Core.Reflection;
-using Solsarel.Core.Timing;
 using Solsarel.Core.Units;
 using Newtonsoft.Json;
 using Serilog;

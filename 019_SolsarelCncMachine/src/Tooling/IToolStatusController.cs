@@ -1,7 +1,5 @@
 using System.ComponentModel;
-using Solsarel.Core.Cnc;
 using Solsarel.Core.Command;
-using Solsarel.Core.Logic;
 using Solsarel.Core.Units;
 using Solsarel.Cnc.Machine.Io;
 

@@ -1,6 +1,5 @@
 using System;
 using Solsarel.Cnc.Machine.Io;
-using Solsarel.Core.Cnc;
 using Solsarel.Core.Command;
 
 namespace Solsarel.Cnc.Machine.Tooling

@@ -8,7 +8,6 @@ namespace Solsarel.Cnc.Machine.Tooling
     using System.Reactive.Subjects;
     using DynamicData;
     using Solsarel.Cnc.Interp;
-    using Solsarel.Cnc.Machine.Gui;
     using Solsarel.Core;
     using Solsarel.Core.Command;
     using Solsarel.Core.Reactive;

@@ -1,6 +1,5 @@
 using Solsarel.Core.Command;
 using Solsarel.Core.Menus;
-using Solsarel.Tech.Plasma.Config;
 using Solsarel.Tech.Plasma.Gui.Selection;
 
 namespace Solsarel.Tech.Plasma.Gui

@@ -128,7 +128,7 @@ namespace Bellefen.Service.Channels
             }
             // Only ping and ping-acknowledge reset the heartbeat counter; they are consumed here
             // and never reach MessageReceived.
-            if (rx.Type == MessageType.MtPing || rx.Type == MessageType.MtPingAcknowledge)
+            if (rx.Type == ContainerType.MtPing || rx.Type == ContainerType.MtPingAcknowledge)
             {
                heartbeatCounter_ = 0;
                return;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Bellefen.ProtocolBuffers;
+using ValueType = Bellefen.ProtocolBuffers.ValueType;
 
 namespace Bellefen.Service.Shadow
 {

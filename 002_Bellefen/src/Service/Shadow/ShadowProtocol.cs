@@ -37,5 +37,10 @@ namespace Bellefen.Service.Shadow
         ValidPartial = 1,
         SourceUnusable = 2,
         FailedDiagnostic = 3,
+
+        // Other spellings callers use.
+        Completed = Complete,
+        Truncated = ValidPartial,
+        Failed = FailedDiagnostic,
     }
 }

@@ -58,6 +58,6 @@ public class DrillSettingsVm : VmBase, ISettingsVm
                 settings_.Enabled = x;
             },
             disposables,
-            throttleMs: 250);
+            delayInMs: 250);
     }
 }

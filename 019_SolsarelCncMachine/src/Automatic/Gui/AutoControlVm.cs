@@ -88,7 +88,7 @@ namespace Solsarel.Cnc.Machine.Automatic.Gui
                         else
                         {
                             // A run type not matched here leaves the previous label in place.
-                            if (autoController_.RunType == NcProgramRunType.NormalProgram)
+                            if (autoController_.RunType == NcProgramRunType.Main)
                             {
                                 runVm_.IconKind = "Play";
                                 runVm_.ToolTipDetail = "Run program";

@@ -8,7 +8,6 @@ using Solsarel.Core;
 using Solsarel.Core.Command;
 using Solsarel.Core.Gui;
 using Solsarel.Core.Units;
-using Solsarel.Core.ViewModel;
 
 namespace Solsarel.Cnc.Machine.Axis.Gui
 {

@@ -4,7 +4,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Solsarel.Core.Gui;
 using ReactiveUI;
-using Solsarel.Core.Gui.Extensions;
 
 namespace Solsarel.Tech.Plasma.Gui.Editing
 {

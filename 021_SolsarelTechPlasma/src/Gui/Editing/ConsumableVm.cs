@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Disposables;
 
 using Solsarel.Core.Gui;
-using Solsarel.Core.Gui.Extensions;
 using ReactiveUI;
 
 namespace Solsarel.Tech.Plasma.Gui.Editing

@@ -133,7 +133,7 @@ namespace Solsarel.Tech.Plasma.Gui.Editing
                 Model?.NotifyEntitiesChanged();
             }, this.WhenPropertyChanged(x => x.AvailableGroupsVm.SelectedVms)
                 .Select(x => true)
-                .Merge(this.WhenAnyValue(x => x.SelectedTableAssignedGroupsVm.Model, x => false))
+                .Merge(this.WhenAnyValue(x => x.SelectedTableAssignedGroupsVm.Model).Select(x => false))
                 .Select(_ => (AvailableGroupsVm?.SelectedVms != null) && (AvailableGroupsVm.SelectedVms.Count > 0) && (SelectedTableAssignedGroupsVm?.Model != null))
                 .ObserveOn(SchedulerProvider.Dispatcher));
 

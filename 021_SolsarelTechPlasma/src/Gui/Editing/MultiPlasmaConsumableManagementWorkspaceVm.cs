@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -30,6 +31,35 @@ namespace Solsarel.Tech.Plasma.Gui.Editing
             get => activeDocumentVm_;
             set =>
                 this.RaiseAndSetIfChanged(ref activeDocumentVm_, value);
+        }
+
+        public MultiPlasmaConsumableManagementWorkspaceVm(PlasmaTechEditingVmCommonServices vmScope,
+            IWorkspace<FileConsumableGroupAliasRepository> workspace)
+            : base(vmScope?.SchedulerProvider, vmScope?.Translator)
+        {
+            vmScope_ = vmScope ?? throw new ArgumentNullException(nameof(vmScope));
+            Workspace = workspace ?? throw new ArgumentNullException(nameof(workspace));
+
+            this.WhenActivated(disposables =>
+            {
+                Workspace.Documents.Connect()
+                    .Transform(doc =>
+                    {
+                        var vm = (PlasmaFileConsumableGroupAliasRepositoryVm)vmScope_.Factory.Create(new PlasmaTechEditingVmFactoryArgs(vmScope_, doc));
+                        vm.AssignModel(doc);
+                        return vm;
+                    })
+                    .ObserveOn(SchedulerProvider.Dispatcher)
+                    .Bind(out documentsRo_)
+                    .DisposeMany()
+                    .Subscribe()
+                    .DisposeWith(disposables);
+
+                this.WhenAnyValue(x => x.ActiveDocumentVm)
+                    .ObserveOn(SchedulerProvider.Dispatcher)
+                    .Subscribe(vm => Workspace.ActiveDocument = vm?.Model)
+                    .DisposeWith(disposables);
+            });
         }
 
         private readonly PlasmaTechEditingVmCommonServices vmScope_;

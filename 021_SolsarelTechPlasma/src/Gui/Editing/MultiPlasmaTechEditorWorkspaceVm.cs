@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Disposables;
@@ -8,8 +9,6 @@ using Solsarel.Core.Command;
 using Solsarel.Core.Dialog;
 using Solsarel.Core.Files;
 using Solsarel.Core.Gui;
-using Solsarel.Core.Gui.Command;
-using Solsarel.Core.Locale;
 using Solsarel.Core.Workspace;
 using ReactiveUI;
 
@@ -35,6 +34,43 @@ namespace Solsarel.Tech.Plasma.Gui.Editing
             get => activeDocumentVm_;
             set =>
                 this.RaiseAndSetIfChanged(ref activeDocumentVm_, value);
+        }
+
+        public MultiPlasmaTechEditorWorkspaceVm(PlasmaTechEditingVmCommonServices vmScope,
+            IWorkspace<PlasmaTechRepository> workspace,
+            ICommandHandler<CloseFileCommand<PlasmaTechRepository>> closeFileCommand)
+            : base(vmScope?.SchedulerProvider, vmScope?.Translator)
+        {
+            vmScope_ = vmScope ?? throw new ArgumentNullException(nameof(vmScope));
+            closeFileCommand_ = closeFileCommand ?? throw new ArgumentNullException(nameof(closeFileCommand));
+            Workspace = workspace ?? throw new ArgumentNullException(nameof(workspace));
+
+            // Closes the workspace's active document while the handler allows it.
+            CloseCommand = ReactiveCommand.Create(
+                () => { closeFileCommand_.Execute(new CloseFileCommand<PlasmaTechRepository>(Workspace.ActiveDocument)); },
+                closeFileCommand_.EnabledObs.ObserveOn(SchedulerProvider.Dispatcher));
+
+            this.WhenActivated(disposables =>
+            {
+                // Each open repository gets the editor the factory registers for it.
+                Workspace.Documents.Connect()
+                    .Transform(doc =>
+                    {
+                        var vm = (PlasmaTechRepositoryVm)vmScope_.Factory.Create(new PlasmaTechEditingVmFactoryArgs(vmScope_, doc));
+                        vm.AssignModel(doc);
+                        return vm;
+                    })
+                    .ObserveOn(SchedulerProvider.Dispatcher)
+                    .Bind(out documentsRo_)
+                    .DisposeMany()
+                    .Subscribe()
+                    .DisposeWith(disposables);
+
+                this.WhenAnyValue(x => x.ActiveDocumentVm)
+                    .ObserveOn(SchedulerProvider.Dispatcher)
+                    .Subscribe(vm => Workspace.ActiveDocument = vm?.Model)
+                    .DisposeWith(disposables);
+            });
         }
 
         private readonly PlasmaTechEditingVmCommonServices vmScope_;

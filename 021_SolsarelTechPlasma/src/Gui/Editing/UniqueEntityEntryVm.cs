@@ -43,7 +43,7 @@ namespace Solsarel.Tech.Plasma.Gui.Editing
 
             // init commands
             AddNew = ReactiveCommand.Create(
-                () => Model.AddUniqueDefault(),
+                () => { Model.AddUniqueDefault(); },
                 this.WhenAnyValue(x => x.Model)
                 .Select(model => model != null)
                 .ObserveOn(SchedulerProvider.Dispatcher));

@@ -73,7 +73,7 @@ namespace Solsarel.Tech.Plasma.Gui.Editing
         {
             // Rebuilds the item view models and subscriptions for the current Model each time the
             // view activates.
-            this.WhenActivated(disposables =>
+            this.WhenActivated((CompositeDisposable disposables) =>
             {
                 if (Model != null)
                 {

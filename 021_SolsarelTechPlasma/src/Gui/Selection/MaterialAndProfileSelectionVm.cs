@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reactive.Disposables;
-using SOLSAREL.Core.Client.Data.DataModels.Public.cs;
 using Solsarel.Core.Gui;
 using ReactiveUI;
 

@@ -1,0 +1,35 @@
+using Pb = Bellefen.ProtocolBuffers;
+
+namespace Bellefen.Core
+{
+    /// <summary>
+    /// Motion state of one axis: enable, fault, homing and in-position.
+    /// </summary>
+    public class AxisMotionStatus : NotifierBase
+    {
+        private bool enabled_;
+        private bool fault_;
+        private bool homed_;
+        private bool homing_;
+        private bool inPosition_;
+
+        public int Index { get; set; }
+        public bool Enabled { get => enabled_; private set => RaiseAndSetIfChanged(ref enabled_, value); }
+        public bool Fault { get => fault_; private set => RaiseAndSetIfChanged(ref fault_, value); }
+        public bool Homed { get => homed_; private set => RaiseAndSetIfChanged(ref homed_, value); }
+        public bool Homing { get => homing_; private set => RaiseAndSetIfChanged(ref homing_, value); }
+        public bool InPosition { get => inPosition_; private set => RaiseAndSetIfChanged(ref inPosition_, value); }
+
+        /// <summary>
+        /// Takes only the fields the message carries.
+        /// </summary>
+        internal void UpdateFromPb(Pb.EmcStatusMotionAxis pb)
+        {
+            if (pb.ShouldSerializeEnabled()) Enabled = pb.Enabled;
+            if (pb.ShouldSerializeFault()) Fault = pb.Fault;
+            if (pb.ShouldSerializeHomed()) Homed = pb.Homed;
+            if (pb.ShouldSerializeHoming()) Homing = pb.Homing;
+            if (pb.ShouldSerializeInpos()) InPosition = pb.Inpos;
+        }
+    }
+}
