@@ -11,7 +11,7 @@ namespace Solsarel.Cnc.Interp
     /// Keeps the application's copy of the interpreter parameters; parameter commands add or
     /// replace them, numbered ones by address and named ones by name.
     /// </summary>
-    public class NcParameterManager : INcParameterProvider, ICommandHandler<NcParameterCommand>, IDisposable
+    public class NcParameterManager : INcParameterProvider, ICommandHandler<NcParameterCommand>
     {
         private readonly SourceCache<NcParameter, int> numbered_ = new SourceCache<NcParameter, int>(x => x.Address);
         private readonly SourceCache<NcParameter, string> named_ = new SourceCache<NcParameter, string>(x => x.Name);
@@ -74,12 +74,6 @@ namespace Solsarel.Cnc.Interp
             }
 
             this.SetParameterRange(command.ParameterChanges);
-        }
-
-        public void Dispose()
-        {
-            this.numbered_.Dispose();
-            this.named_.Dispose();
         }
     }
 }

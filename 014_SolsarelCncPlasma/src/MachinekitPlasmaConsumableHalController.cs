@@ -91,7 +91,7 @@ public class MachinekitPlasmaConsumableHalController : ReactiveObject, IDisposab
         {
           UpdatePinsWithCached();
 
-          toolChanger_.Execute(new MachineManualToolChangeCommand(MachineToolChangeCommandResponse.SkipToolChange));
+          toolChanger_.Execute(new MachineManualToolChangeCommand(MachineToolChangeCommandResponse.Changed));
         }
       });
 

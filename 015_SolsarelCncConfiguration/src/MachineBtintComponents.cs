@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Solsarel.Cnc.Configuration {
 	[JsonConverter(typeof(MachineBtintConfigJsonConverter))]
-	public class MachineBtintConfig : IHalInstancedModule {
+	public class MachineBtintConfig : IHalInstancedModule, IMachineComponentConfig, IHalEntry {
 		public const string HAL_MODULE = "btint_thc";
 		public string ComponentConfigTitle => "Torch Interface";
 

@@ -12,7 +12,7 @@ namespace Solsarel.Cnc.Configuration {
 	/// The FPGA version of the BTINT module configuration
 	/// </summary>
 	[JsonConverter(typeof(MachineBtintFpgaConfigJsonConverter))]
-	public class MachineBtintFpgaConfig : IHalInstancedModule {
+	public class MachineBtintFpgaConfig : IHalInstancedModule, IMachineComponentConfig, IHalEntry {
 		public const string HAL_MODULE = "btint_thc_fpga";
 		public string ComponentConfigTitle => "Torch Interface FPGA LLC";
 

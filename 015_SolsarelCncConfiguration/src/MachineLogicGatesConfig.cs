@@ -12,7 +12,7 @@ namespace Solsarel.Cnc.Configuration
     /// the other components' output.
     /// </summary>
     [JsonConverter(typeof(MachineLogicGatesConfigJsonConverter))]
-    public class MachineLogicGatesConfig : IMachineComponentConfig, IHalModule, IOverlayableConfig
+    public class MachineLogicGatesConfig : IMachineComponentConfig, IHalModule, IHalEntry, IOverlayableConfig
     {
         public string ComponentConfigTitle => "Logic Gates";
 

@@ -13,7 +13,7 @@ namespace Solsarel.Cnc.Configuration
     /// </summary>
     [Newtonsoft.Json.JsonConverter(typeof(MachinePositionDependentOutputsConfigJsonConverter))]
     public class MachinePositionDependentOutputsConfig
-        : IMachineComponentConfig, IOverlayableConfig
+        : IMachineComponentConfig, IHalModule, IHalEntry, IOverlayableConfig
     {
         #region IMachineComponentConfig Members
 

@@ -15,7 +15,7 @@ namespace Solsarel.Cnc.Configuration
     /// pins.
     /// </summary>
     [JsonConverter(typeof(MachineSimulationIoConfigJsonConverter))]
-    public class MachineSimulationIoConfig : IHalInstancedModule, IMachineComponentConfig, IMachineGpioInstanceProvider, IMachineStepgenProvider
+    public class MachineSimulationIoConfig : IHalInstancedModule, IMachineComponentConfig, IMachineGpioInstanceProvider, IMachineStepgenProvider, IHalEntry
     {
         public const string DefaultInstanceName = "simio";
         /// <summary>

@@ -7,6 +7,11 @@ namespace Solsarel.Tech.Plasma
     {
         Flat,
         Wavy,
-        Corrugated
+        Corrugated,
+
+        // Read by the plasma Z velocity limit (014): None leaves Z unlimited, LowerLimit limits it
+        // to the cut feed. Appended so the values above keep their numbers on the mat-top pin.
+        None,
+        LowerLimit
     }
 }

@@ -1,10 +1,12 @@
 namespace Bellefen.Core
 {
     /// <summary>
-    /// One digital input or output of the motion controller.
+    /// One digital input or output of the motion controller; a change of Value is notified.
     /// </summary>
-    public class DigitalIo
+    public class DigitalIo : NotifierBase
     {
+        private bool value_;
+
         public DigitalIo(int index)
         {
             Index = index;
@@ -12,6 +14,10 @@ namespace Bellefen.Core
 
         public int Index { get; }
 
-        public bool Value { get; set; }
+        public bool Value
+        {
+            get => value_;
+            set => RaiseAndSetIfChanged(ref value_, value);
+        }
     }
 }

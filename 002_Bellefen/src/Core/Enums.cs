@@ -11,14 +11,27 @@ namespace Bellefen.Core
       Done,
       Execute,
       Error,
-      Received  // temporary status for queued messages, not an actual rcs_status_t
+      Received,  // temporary status for queued messages, not an actual rcs_status_t
+
+      // Other spellings callers use.
+      Exec = Execute,
+      RCS_EXEC = Execute,
+      RCS_DONE = Done
    }
 
     public enum TaskMode
    {
       Manual,
       Automatic,
-      MDI
+      MDI,
+
+      // Other spellings callers use.
+      EMC_TASK_MODE_MANUAL = Manual,
+      TASK_MODE_MANUAL = Manual,
+      Auto = Automatic,
+      AUTO = Automatic,
+      TASK_MODE_AUTO = Automatic,
+      Mdi = MDI
    }
 
     public enum TaskState
@@ -26,7 +39,10 @@ namespace Bellefen.Core
       Estop,
       EstopReset,
       Off,
-      On
+      On,
+
+      // Another spelling callers use.
+      EStopReset = EstopReset
    }
     public enum TaskExecState
    {
@@ -38,7 +54,12 @@ namespace Bellefen.Core
       WaitingForMotionAndIo,
       WaitingForDelay,
       WaitingForSystemCmd,
-      WaitingForSpindleOriented
+      WaitingForSpindleOriented,
+
+      // Other spellings callers use; Waiting is the task waiting for motion to finish.
+      TASK_EXEC_ERROR = Error,
+      TASK_EXEC_DONE = Done,
+      Waiting = WaitingForMotion
    }
 
     public enum InterpState
@@ -46,7 +67,10 @@ namespace Bellefen.Core
       Idle,
       Reading,
       Paused,
-      Waiting
+      Waiting,
+
+      // Another spelling callers use.
+      INTERP_IDLE = Idle
    }
 
     // InterpExitCode indicates the various return codes from interpreters, etc. 

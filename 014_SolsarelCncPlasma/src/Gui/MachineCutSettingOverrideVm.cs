@@ -1,6 +1,6 @@
 using Solsarel.Core.Command;
 using Solsarel.Core.Gui;
-using Solsarel.Core.Numerical;
+using Solsarel.Core.Numeric;
 using Solsarel.Tech.Plasma;
 using Solsarel.Tech.Plasma.Gui.Selection;
 using ReactiveUI;

@@ -113,9 +113,9 @@ namespace Solsarel.Cnc.Machine.Attachments
                     // Joint1Offset below.
                     toolHandler_.Execute(new MachineToolOffsetCommand(
                         toolIndex: config.ToolIndex.Value,
-                        axesToRead: axes,
-                        invertPosition: true,
-                        work: workOffsetProvider_.GetActiveOffset().Offset));
+                        axesToSet: axes,
+                        syncToControl: true,
+                        referencePosition: workOffsetProvider_.GetActiveOffset().Offset));
                     normalized = new TiltHeadConfig(
                         normalized.Index.Value,
                         normalized.Description.Value,
@@ -133,9 +133,9 @@ namespace Solsarel.Cnc.Machine.Attachments
                 if (!measureOffsetInWork) {
                     toolHandler_.Execute(new MachineToolOffsetCommand(
                         toolIndex: normalized.ToolIndex.Value,
-                        axesToRead: AxisPresenceFlags.X | AxisPresenceFlags.Y | AxisPresenceFlags.Z,
-                        invertPosition: true,
-                        tiltHead: normalized.Joint1Offset.Value));
+                        axesToSet: AxisPresenceFlags.X | AxisPresenceFlags.Y | AxisPresenceFlags.Z,
+                        syncToControl: true,
+                        newOffset: normalized.Joint1Offset.Value));
                 }
                 this.SynchronizeHalPins(normalized);
             }

@@ -9,6 +9,7 @@ using Solsarel.Cnc.Machine.Notifications;
 using Solsarel.Core.Dialog;
 using Solsarel.Core.Reactive;
 using Serilog;
+using Notification = Solsarel.Cnc.Machine.Notifications.Notification;
 
 namespace Solsarel.Cnc.Machine.Automatic
 {
@@ -197,7 +198,7 @@ namespace Solsarel.Cnc.Machine.Automatic
       if (notificationLog_ == null) return;
       var notifications = causes.Select(c => new Notification
       {
-        Type = c.HealthSeverity == MachineAbortCauseHealthSeverity.Warning ? NotificationType.Warning : NotificationType.Error,
+        Type = c.HealthSeverity == MachineAbortCauseHealthSeverity.Attention ? NotificationType.Warning : NotificationType.Error,
         Message = c.DisplayName,
         Details = c.Details,
         UtcTimestamp = DateTime.UtcNow

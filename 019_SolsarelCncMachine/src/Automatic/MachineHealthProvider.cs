@@ -18,7 +18,7 @@ namespace Solsarel.Cnc.Machine.Automatic
         private readonly MachineAbortCauseLatchConfig config_;
         private readonly IMachineInputOverridable<bool> breakawayInput_;
         private readonly IReadOnlyList<MachineCommunicationHealthSource> communicationSources_;
-        private readonly Bellefen.Core.TaskStatusTopic taskStatus_;
+        private readonly global::Bellefen.Core.TaskStatusTopic taskStatus_;
         private readonly EthercatDiagnosticsHalComponent ethercat_;
         private readonly BehaviorSubject<MachineHealthSnapshot> health_;
         private readonly CompositeDisposable cleanup_ = new CompositeDisposable();
@@ -37,7 +37,7 @@ namespace Solsarel.Cnc.Machine.Automatic
         public MachineHealthProvider(AbortCauseHalComponent component, MachineAbortCauseLatchConfig config,
             IMachineInputOverridable<bool> breakawayInput = null,
             IEnumerable<MachineCommunicationHealthSource> communicationSources = null,
-            Bellefen.Core.TaskStatusTopic taskStatus = null,
+            global::Bellefen.Core.TaskStatusTopic taskStatus = null,
             EthercatDiagnosticsHalComponent ethercat = null)
         {
             component_ = component ?? throw new ArgumentNullException(nameof(component));
@@ -111,7 +111,7 @@ namespace Solsarel.Cnc.Machine.Automatic
                         Observable.FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(
                                 h => taskStatus_.PropertyChanged += h,
                                 h => taskStatus_.PropertyChanged -= h)
-                            .Where(e => e.EventArgs.PropertyName == nameof(Bellefen.Core.TaskStatusTopic.Ready))
+                            .Where(e => e.EventArgs.PropertyName == nameof(global::Bellefen.Core.TaskStatusTopic.Ready))
                             .Select(_ => false))
                     .Subscribe(_ => PublishSnapshot())
                     .DisposeWith(cleanup_);
@@ -144,7 +144,7 @@ namespace Solsarel.Cnc.Machine.Automatic
                     key: "health-inputs-not-synchronized",
                     title: "Health inputs unavailable",
                     detail: string.Empty,
-                    severity: MachineAbortCauseHealthSeverity.Fault,
+                    severity: MachineAbortCauseHealthSeverity.Faulted,
                     blocksRun: true));
             } else {
                 issues.AddRange(config_.Causes
@@ -169,7 +169,7 @@ namespace Solsarel.Cnc.Machine.Automatic
                     key: "unconfigured-active-cause",
                     title: "Unknown machine fault",
                     detail: $"Cause bits 0x{unknownMask:X8} are not defined in the machine configuration.",
-                    severity: MachineAbortCauseHealthSeverity.Fault,
+                    severity: MachineAbortCauseHealthSeverity.Faulted,
                     blocksRun: true));
             }
 
@@ -178,7 +178,7 @@ namespace Solsarel.Cnc.Machine.Automatic
                     key: "head-breakaway-override",
                     title: "Head breakaway overridden",
                     detail: string.Empty,
-                    severity: MachineAbortCauseHealthSeverity.Warning,
+                    severity: MachineAbortCauseHealthSeverity.Attention,
                     blocksRun: false));
             }
 
@@ -194,7 +194,7 @@ namespace Solsarel.Cnc.Machine.Automatic
             // RunAllowed is tracked separately, so a Warning that blocks running, such as a
             // non-faulted EtherCAT master, gives Warn with run blocked.
             var overall = MachineHealthState.Ready;
-            if (issues.Any(i => i.Severity == MachineAbortCauseHealthSeverity.Fault)) {
+            if (issues.Any(i => i.Severity == MachineAbortCauseHealthSeverity.Faulted)) {
                 overall = MachineHealthState.Fault;
             }
             else if (issues.Count != 0) {
@@ -207,20 +207,20 @@ namespace Solsarel.Cnc.Machine.Automatic
         private void AddTaskStateIssue(ICollection<MachineHealthIssue> issues) {
             // No issue when no task status is given, when it is not yet ready, or when the task is
             // On. Any state other than EStopReset or Off counts as E-stop.
-            if (taskStatus_ == null || !taskStatus_.Ready || taskStatus_.TaskState == Bellefen.Core.TaskState.On) {
+            if (taskStatus_ == null || !taskStatus_.Ready || taskStatus_.TaskState == global::Bellefen.Core.TaskState.On) {
                 return;
             }
 
             var (key, title, detail) = taskStatus_.TaskState switch {
-                Bellefen.Core.TaskState.EStopReset => ("machine-enable-off", "Machine enable off", string.Empty),
-                Bellefen.Core.TaskState.Off => ("machine-power-off", "Machine power off", string.Empty),
+                global::Bellefen.Core.TaskState.EStopReset => ("machine-enable-off", "Machine enable off", string.Empty),
+                global::Bellefen.Core.TaskState.Off => ("machine-power-off", "Machine power off", string.Empty),
                 _ => ("machine-estop", "E-stop active", string.Empty)
             };
             issues.Add(new MachineHealthIssue(
                 key: key,
                 title: title,
                 detail: detail,
-                severity: MachineAbortCauseHealthSeverity.Fault,
+                severity: MachineAbortCauseHealthSeverity.Faulted,
                 blocksRun: true));
         }
 
@@ -242,8 +242,8 @@ namespace Solsarel.Cnc.Machine.Automatic
                     title: $"{master.DisplayName}: {master.Status}",
                     detail: master.Summary,
                     severity: master.Faulted
-                        ? MachineAbortCauseHealthSeverity.Fault
-                        : MachineAbortCauseHealthSeverity.Warning,
+                        ? MachineAbortCauseHealthSeverity.Faulted
+                        : MachineAbortCauseHealthSeverity.Attention,
                     blocksRun: true));
             }
         }
@@ -263,8 +263,8 @@ namespace Solsarel.Cnc.Machine.Automatic
                     title: $"{source.DisplayName} communication unavailable",
                     detail: BuildCommunicationDetail(source.Service, channels),
                     severity: source.BlocksRunWhenUnavailable
-                        ? MachineAbortCauseHealthSeverity.Fault
-                        : MachineAbortCauseHealthSeverity.Warning,
+                        ? MachineAbortCauseHealthSeverity.Faulted
+                        : MachineAbortCauseHealthSeverity.Attention,
                     blocksRun: source.BlocksRunWhenUnavailable));
                 return;
             }
@@ -278,7 +278,7 @@ namespace Solsarel.Cnc.Machine.Automatic
                     key: $"controller-communication-{source.Key}-delayed",
                     title: $"{source.DisplayName} communication delayed",
                     detail: BuildCommunicationDetail(source.Service, delayed),
-                    severity: MachineAbortCauseHealthSeverity.Warning,
+                    severity: MachineAbortCauseHealthSeverity.Attention,
                     blocksRun: false));
             }
         }

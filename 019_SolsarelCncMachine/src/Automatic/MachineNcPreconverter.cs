@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using System.IO;
 using Solsarel.Core.Tasks;
+using Solsarel.Core;
 
 namespace Solsarel.Cnc.Machine.Automatic
 {

@@ -392,13 +392,15 @@ namespace Solsarel.Cnc.Machine.Automatic
         /// </summary>
         private void Fail(TpShadowCaptureFailureStage stage, Exception exception)
         {
+            string remotePath;
             lock (sync_)
             {
                 prepared_ = false;
                 LastFailure = exception.Message;
+                remotePath = capturedControllerNcPath_;
                 SetStateLocked(TpShadowCaptureState.FailedIncomplete);
             }
-            try { Failed?.Invoke(this, new TpShadowCaptureFailureEventArgs(stage, exception)); }
+            try { Failed?.Invoke(this, new TpShadowCaptureFailureEventArgs(stage, exception, remotePath)); }
             catch { }
         }
 

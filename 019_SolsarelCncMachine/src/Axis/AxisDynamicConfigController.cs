@@ -142,8 +142,8 @@ namespace Solsarel.Cnc.Machine.Axis {
 			commandService_.SendEmcTaskSetMode(TaskMode.Manual, null, 0, "execute");
 			commandService_.SendEmcAxisMinPositionLimit(config.Index.Value, config.MinLimit.Value);
 			commandService_.SendEmcAxisMaxPositionLimit(config.Index.Value, config.MaxLimit.Value);
-			commandService_.SendAxisSetMaxVelocity(config.Index.Value, config.MaxVelocity.Value, mode: "execute");
-			commandService_.SendAxisSetMaxAcceleration(config.Index.Value, config.MaxAcceleration.Value, mode: "execute");
+			commandService_.SendAxisSetMaxVelocity(config.Index.Value, config.MaxVelocity.Value, interpreter: "execute");
+			commandService_.SendAxisSetMaxAcceleration(config.Index.Value, config.MaxAcceleration.Value, interpreter: "execute");
 		}
 
 		public void Dispose() {

@@ -1,6 +1,4 @@
 using Solsarel.Core.Command;
-using Solsarel.Core.Diagnostics;
-using Solsarel.Core.Diagnostics.RemoteSync;
 using Solsarel.Core.Files;
 using Solsarel.Core.Reactive;
 using Bellefen.Core;

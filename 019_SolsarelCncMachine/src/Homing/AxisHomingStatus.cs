@@ -3,14 +3,9 @@ using System;
 using System.Reactive;
 using System.Reactive.Subjects;
 using System.Reactive.Linq;
-using Solsarel.Core.Trace;
 using Solsarel.Core.Reactive;
-using Solsarel.Core.Hal;
 using Solsarel.Cnc.Configuration;
 using Solsarel.Core;
-using Solsarel.Core.Collections;
-using Solsarel.Core.Messages;
-using Solsarel.Core.Actions;
 using System.Reactive.Disposables;
 
 namespace Solsarel.Cnc.Machine.Homing

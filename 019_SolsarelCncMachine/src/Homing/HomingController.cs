@@ -5,7 +5,6 @@ using System.Linq;
 using DynamicData;
 
 using Solsarel.Cnc.Configuration;
-using Solsarel.Cnc.Configuration.Linuxcnc;
 using Solsarel.Cnc.Machine.Bellefen;
 using Solsarel.Cnc.Machine.Pose;
 using Solsarel.Core.Command;
@@ -16,6 +15,7 @@ using Bellefen.Core;
 using Bellefen.Service;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
+using AxisPresenceFlags = Solsarel.Cnc.Machine.Pose.AxisPresenceFlags;
 
 namespace Solsarel.Cnc.Machine.Homing
 {

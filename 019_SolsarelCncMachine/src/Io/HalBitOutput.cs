@@ -5,7 +5,7 @@ namespace Solsarel.Cnc.Machine.Io
     using System.Reactive.Disposables;
     using System.Reactive.Linq;
 
-    using Bellefen.Core;
+    using global::Bellefen.Core;
 
     public class HalBitOutput : HalOutputBase, IMachineOutput<bool>
     {

@@ -13,6 +13,8 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Collections.Generic;
 using Serilog;
+using AxisPresenceFlags = Solsarel.Cnc.Machine.Pose.AxisPresenceFlags;
+using AxisType = Solsarel.Cnc.Machine.Pose.AxisType;
 
 namespace Solsarel.Cnc.Machine.Jogging
 {

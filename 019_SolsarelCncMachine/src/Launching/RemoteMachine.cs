@@ -7,7 +7,7 @@ namespace Solsarel.Cnc.Machine.Launching
     using System.IO;
     using System.Linq;
     using Solsarel.Cnc.Configuration;
-    using Bellefen.Core;
+    using global::Bellefen.Core;
     using Solsarel.Cnc.Machine.Automatic;
     using Solsarel.Cnc.Nc;
     using Renci.SshNet;

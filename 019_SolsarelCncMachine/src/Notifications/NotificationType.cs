@@ -8,6 +8,10 @@ namespace Solsarel.Cnc.Machine.Notifications
         None,
         Error,
         Text,
-        Display
+        Display,
+        Warning,
+
+        // Another spelling callers use.
+        Worning = Warning
     }
 }

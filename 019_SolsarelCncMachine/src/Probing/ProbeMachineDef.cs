@@ -9,7 +9,7 @@ namespace Solsarel.Cnc.Machine.Probing {
         public ProbeRole Role { get; }
 
         public ProbeMachineDef(int attachmentNumber, int toolNumber, int enableMCode, int disableMCode,
-            ProbeRole role = ProbeRole.Contact, string activationChannelName = null) {
+            ProbeRole role = ProbeRole.None, string activationChannelName = null) {
 			AttachmentNumber = attachmentNumber;
 			ToolNumber = toolNumber;
 			EnableMCode = enableMCode;

@@ -62,7 +62,7 @@ namespace Solsarel.Cnc.Machine.Tooling
         /// <returns>The configuration with default values.</returns>
         public static ToolChangerConfig GetDefaultConfig(UnitDetail linear, UnitDetail angular) =>
             new ToolChangerConfig(
-                new UnitizedPosition(linear, angular, default(Core.Numeric.Position)),
+                new UnitizedPosition(linear, angular, default(Solsarel.Core.Numeric.Position)),
                 false, null);
 
         /// <summary>

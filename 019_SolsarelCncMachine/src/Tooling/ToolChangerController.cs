@@ -12,7 +12,7 @@ namespace Solsarel.Cnc.Machine.Tooling
     using Solsarel.Core.Command;
     using Solsarel.Core.Reactive;
     using Solsarel.Core.Units;
-    using Bellefen.Core;
+    using global::Bellefen.Core;
     using ReactiveUI;
 
     /// <summary>

@@ -1,7 +1,7 @@
 namespace Solsarel.Cnc.Machine.Tooling
 {
     using Solsarel.Cnc.Machine.Io;
-    using Bellefen.Core;
+    using global::Bellefen.Core;
 
     /// <summary>
     /// HAL component "gui-tool". In pins are read from the machine side and Out pins are written

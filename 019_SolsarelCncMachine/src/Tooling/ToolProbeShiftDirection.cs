@@ -5,6 +5,8 @@ namespace Solsarel.Cnc.Machine.Tooling
     /// </summary>
     public enum ToolProbeShiftDirection
     {
+        None = 0,
+
         PositiveX = 1,
         NegativeX = -1,
 

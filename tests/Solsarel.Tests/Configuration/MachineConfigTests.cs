@@ -123,6 +123,27 @@ namespace Solsarel.Tests.Configuration
             var hal = File.ReadAllText(Path.Combine(dir_, "machine", "machine.hal"));
             Assert.Contains("net x-en simio.gpio.001.out <= axis.0.amp-enable-out\n", hal);
             Assert.Contains("addf motion-controller servo-thread\n", hal);
+            Assert.Contains("net x-pos-cmd => axis.0.motor-pos-fb\n", hal);
+        }
+
+        [Fact]
+        public void GenerationWritesProbeSubroutinesFromTheShippedTemplates()
+        {
+            var shipped = factory_.Create(ShippedConfig).Immutable;
+            var probe = new MachineGpioProbeConfig(new MachineGpioConfig(20, false, false), new MachineGpioConfig(21, true, false),
+                halName: "work probe", probeIndex: 1, enableMCode: 150, disableMCode: 151, digitalOutputIndex: 0, role: ProbeRole.WorkProbe);
+            var config = new MachineMainConfig("Probe", null, null, 0, shipped.Components.Concat(new IMachineComponentConfig[]
+                { new MachineProbeConfig(new MachineGpioConfig(22, false, false), new[] { probe }), MachineSystemNcFilesConfig.GetDefaultConfig() }));
+            var templates = new SystemNcTemplateRegistry(Path.Combine(AppContext.BaseDirectory, "systemnc-templates"));
+            var systemNc = Directory.CreateDirectory(Path.Combine(dir_, "systemnc")).FullName;
+
+            Assert.Empty(ConfigValidator.Validate(config, new GenerateOptions(), templates));
+            new MachinekitMachineMainConfigGenerator(null, templates).GenerateConfigs(config, dir_, systemNc, null);
+
+            Assert.Contains("REMAP=M150 MODALGROUP=10 NGC=work-probe_probe_on\n", File.ReadAllText(Path.Combine(dir_, "machine.ini")));
+            Assert.Contains("o<work-probe_probe_on> sub\n    M64 P0 (Activate and arm probe)\n", File.ReadAllText(Path.Combine(dir_, "nc", "work-probe_probe_on.ngc")));
+            Assert.Contains("M150\n", File.ReadAllText(Path.Combine(dir_, "nc", "work_probe_offset.ngc")));
+            Assert.Contains("#<pi>=1\n", File.ReadAllText(Path.Combine(dir_, "nc", "workprobe_probe_rect_tube.ngc")));
         }
 
         [Fact]

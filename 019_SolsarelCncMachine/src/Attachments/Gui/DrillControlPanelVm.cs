@@ -70,7 +70,7 @@ namespace Solsarel.Cnc.Machine.Attachments.Gui
 				() => drillComponent.DrillEnable.Value,
 				"Enabled",
 				"Disabled",
-				readOnly: false).DisposeWith(cleanup_);
+				highlightWhenTrue: false).DisposeWith(cleanup_);
 
 			ManualPurgeSwitch = new DrillStatusRowVm(
 				schedulerProvider,
@@ -79,7 +79,7 @@ namespace Solsarel.Cnc.Machine.Attachments.Gui
 				() => drillComponent.UserOverride.Value,
 				"Pressed",
 				"Released",
-				readOnly: true).DisposeWith(cleanup_);
+				highlightWhenTrue: true).DisposeWith(cleanup_);
 
 			GlobalStatusRows = new ReadOnlyCollection<DrillStatusRowVm>(new[]
 			{

@@ -87,7 +87,7 @@ namespace Solsarel.Cnc.Machine.Io.Gui
 				binding_.ChannelName,
 				Checked
 					? MachineDeviceOutputOverrideCommandType.ForceOn
-					: MachineDeviceOutputOverrideCommandType.Normal));
+					: MachineDeviceOutputOverrideCommandType.Release));
 		}
 
 		internal void UpdateState()

@@ -5,20 +5,12 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Solsarel.Cnc.Configuration;
 using Solsarel.Cnc.Configuration.Gui;
-using Solsarel.Cnc.Configuration.Startup;
-using Solsarel.Core.Collections;
-using Solsarel.Core.Configuration;
-using Solsarel.Core.Extensions;
 using Solsarel.Core.Gui;
-using Solsarel.Core.Startup;
-using Solsarel.Core.Utility;
 using Bellefen.Core;
 using Newtonsoft.Json;
 using ReactiveUI;
 using Serilog;
-using Bellefen.Initiator;
 using Task = System.Threading.Tasks.Task;
-using Solsarel.Cnc.Configuration.Gui.LaunchConfig;
 
 namespace Solsarel.Cnc.Machine.Launching.Gui
 {

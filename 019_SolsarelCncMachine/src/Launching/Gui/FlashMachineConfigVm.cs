@@ -129,7 +129,7 @@ namespace Solsarel.Cnc.Machine.Launching.Gui
                     advancedList_.Add(vm);
                 });
 
-                var advCanDelete = this.WhenAnyValue(x => x.SelectedAdvanced, x => x != null);
+                var advCanDelete = this.WhenAnyValue(x => x.SelectedAdvanced).Select(x => x != null);
                 DeleteAdvanced = ReactiveCommand.Create(() =>
                 {
                     // The field is re-checked because the command can run between a selection
@@ -138,7 +138,7 @@ namespace Solsarel.Cnc.Machine.Launching.Gui
                         advancedList_.Remove(selectedAdvanced_);
                 }, advCanDelete);
 
-                var canAddOption = this.WhenAnyValue(x => x.SelectedAddable, x => x != null);
+                var canAddOption = this.WhenAnyValue(x => x.SelectedAddable).Select(x => x != null);
                 AddOption = ReactiveCommand.Create(() =>
                 {
                     // Developer options are never added from the UI, even if one somehow became

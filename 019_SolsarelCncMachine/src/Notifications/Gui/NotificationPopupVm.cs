@@ -10,8 +10,6 @@ using System;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using Solsarel.Core.Gui.Registration;
-using Solsarel.Cnc.Machine.ViewModels;
 
 namespace Solsarel.Cnc.Machine.Notifications.Gui
 {

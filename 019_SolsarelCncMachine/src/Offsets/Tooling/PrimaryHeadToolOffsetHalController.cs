@@ -13,14 +13,14 @@ namespace Solsarel.Cnc.Machine.Offsets.Tooling
     {
         private readonly ToolOffsetController toolOffsets_;
         private readonly ToolChangerHalComponent halComponent_;
-        private readonly Core.Units.UnitDetail machineLinearUnits_;
+        private readonly Solsarel.Core.Units.UnitDetail machineLinearUnits_;
         private readonly int primaryHeadToolNumber_;
         private readonly CompositeDisposable cleanup_;
 
         public PrimaryHeadToolOffsetHalController(
             ToolOffsetController toolOffsets,
             ToolChangerHalComponent halComponent,
-            Core.Units.UnitDetail machineLinearUnits,
+            Solsarel.Core.Units.UnitDetail machineLinearUnits,
             int primaryHeadToolNumber)
         {
             this.toolOffsets_ = toolOffsets ?? throw new ArgumentNullException(nameof(toolOffsets));

@@ -18,6 +18,7 @@ using Bellefen.Service;
 using Serilog;
 using Bellefen.Core;
 using System.Threading;
+using AxisPresenceFlags = Solsarel.Cnc.Machine.Pose.AxisPresenceFlags;
 
 namespace Solsarel.Cnc.Machine.Offsets.Tooling
 {
@@ -28,7 +29,7 @@ namespace Solsarel.Cnc.Machine.Offsets.Tooling
     /// For plural edits, edit the cache table without synchronizing, and
     /// call SyncToolTable() to update the machine with the changes
     /// </remarks>
-    public class ToolOffsetController : ReactiveObject, IToolOffsetController, Core.Command.ICommandHandler<MachineToolOffsetCommand>, IIndexedOffsetProvider<ToolOffset>, IDisposable
+    public class ToolOffsetController : ReactiveObject, IToolOffsetController, Solsarel.Core.Command.ICommandHandler<MachineToolOffsetCommand>, IIndexedOffsetProvider<ToolOffset>, IDisposable
     {
         /// <summary>
         /// Guards the sync state fields below: the in-flight flag, the pending flag and the retry

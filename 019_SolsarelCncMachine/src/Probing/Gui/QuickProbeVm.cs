@@ -210,7 +210,7 @@ namespace Solsarel.Cnc.Machine.Probing.Gui
 
             // A role is skipped when its attachment number is negative. The torch probe axis is W
             // on W-capable machines, otherwise Z.
-            if (probeController.TryGetProbeByRole(ProbeRole.PlasmaTorch, out _, out var torchProbe) &&
+            if (probeController.TryGetProbeByRole(ProbeRole.Ohmic, out _, out var torchProbe) &&
                 torchProbe.AttachmentNumber >= 0)
             {
                 yield return new QuickProbeTarget(

@@ -74,15 +74,15 @@ namespace Solsarel.Cnc.Machine.Tooling.Gui
 
 			// The change can run up to a two-minute minimum wait, long enough for a manual change;
 			// errors are suppressed here and shown in the UI instead.
-			ChangeToolCommand = ReactiveCommand.Create(() => mdiCommand_.Execute(new MachineMdiCommand(string.Format("T{0} M6", SelectedToolVm.UserInput.Value), waitMinimumMilliseconds: 120000, suppressErrors: true, emitUiError: true)), mdiCommand_.EnabledObs.ObserveOn(SchedulerProvider.Dispatcher));
+			ChangeToolCommand = ReactiveCommand.Create(() => mdiCommand_.Execute(new MachineMdiCommand(string.Format("T{0} M6", SelectedToolVm.UserInput.Value), timeoutms: 120000, forceSync: true, hideFromHistory: true)), mdiCommand_.EnabledObs.ObserveOn(SchedulerProvider.Dispatcher));
 
 			ProbeToolCommand = ReactiveCommand.Create(delegate
 			{
 				// The tool is changed first so the G15.5 probe cycle measures the selected tool
 				// rather than whichever was loaded.
-				mdiCommand_.Execute(new MachineMdiCommand(string.Format("T{0} M6", SelectedToolVm.UserInput.Value), waitMinimumMilliseconds: 120000, suppressErrors: true, emitUiError: true));
+				mdiCommand_.Execute(new MachineMdiCommand(string.Format("T{0} M6", SelectedToolVm.UserInput.Value), timeoutms: 120000, forceSync: true, hideFromHistory: true));
 
-				mdiCommand_.Execute(new MachineMdiCommand("G15.5", waitMinimumMilliseconds: 120000, suppressErrors: true, emitUiError: true));
+				mdiCommand_.Execute(new MachineMdiCommand("G15.5", timeoutms: 120000, forceSync: true, hideFromHistory: true));
 			}, probeEnabledObs_.CombineLatest(mdiCommand_.EnabledObs.ObserveOn(SchedulerProvider.Dispatcher), (probeen, mdien) => probeen && mdien));
 
 			this.WhenActivated(disposables =>

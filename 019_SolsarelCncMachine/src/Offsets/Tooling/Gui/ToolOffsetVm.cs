@@ -6,7 +6,6 @@ using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using Solsarel.Core;
 using Solsarel.Core.Command;
-using Solsarel.Core.Extensions;
 using Solsarel.Core.Gui;
 using Solsarel.Core.Numeric;
 using Solsarel.Core.Reactive;

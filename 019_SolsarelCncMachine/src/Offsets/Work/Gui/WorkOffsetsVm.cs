@@ -10,7 +10,6 @@ using Solsarel.Cnc.Configuration;
 using Solsarel.Cnc.Gui.Infrastructure.Toolbar;
 using Solsarel.Cnc.Machine.Mdi;
 using Solsarel.Cnc.Machine.Pose;
-using Solsarel.Core.Gui.Validation;
 using ReactiveUI;
 using Solsarel.Core;
 using Solsarel.Core.Gui;
@@ -18,7 +17,6 @@ using Solsarel.Core.Command;
 using Solsarel.Core.Translation;
 using Solsarel.Core.Reactive;
 using Solsarel.Core.Units;
-using Solsarel.Cnc.Machine.Diagnostics;
 using Serilog;
 
 namespace Solsarel.Cnc.Machine.Offsets.Work.Gui

@@ -16,6 +16,8 @@ namespace Solsarel.Cnc.Nc.Rs274
         private static readonly GCode[] OriginCodes = { GCode.G54, GCode.G55, GCode.G56, GCode.G57, GCode.G58, GCode.G59, GCode.G59_1, GCode.G59_2, GCode.G59_3 };
         private static readonly char[] CenterLetters = { 'I', 'J', 'K' };
 
+        private readonly Dictionary<(NcFile, int, int, string, string), int> oLineCache_ = new Dictionary<(NcFile, int, int, string, string), int>();
+
         #region Blocks
 
         /// <summary>
@@ -323,18 +325,27 @@ namespace Solsarel.Cnc.Nc.Rs274
 
         private int FindOLine(NcFile file, int from, int step, string name, bool required, params NcInterpOCode[] codes)
         {
-            for (int i = from; i >= 0 && i < file.Blocks.Count; i += step)
+            // Loops come back to the same lines, so each search is made once per run.
+            var key = (file, from, step, name, string.Join(",", codes));
+            if (!this.oLineCache_.TryGetValue(key, out int found))
             {
-                if (Rs274LineReader.TryReadOHeader(file.Blocks[i].NormalizedContents, out string n, out NcInterpOCode code, out _)
-                    && n == name && codes.Contains(code))
+                found = -1;
+                for (int i = from; i >= 0 && i < file.Blocks.Count; i += step)
                 {
-                    return i;
+                    if (Rs274LineReader.TryReadOHeader(file.Blocks[i].NormalizedContents, out string n, out NcInterpOCode code, out _)
+                        && n == name && codes.Contains(code))
+                    {
+                        found = i;
+                        break;
+                    }
                 }
+
+                this.oLineCache_[key] = found;
             }
 
-            if (!required)
+            if (found >= 0 || !required)
             {
-                return -1;
+                return found;
             }
 
             throw new Rs274Exception($"Matching O<{name.ToLowerInvariant()}> {string.Join(" or ", codes.Select(x => x.ToString().ToLowerInvariant()))} not found");

@@ -122,27 +122,17 @@ namespace Solsarel.Cnc.Nc.Rs274
             }
 
             this.Start(lines, postMetaData, fullPath, Path.GetDirectoryName(fullPath));
-            while (true)
+            NcInterpCode code = this.RunWhile(step =>
             {
-                if (cancellationToken.IsCancellationRequested)
-                {
-                    return NcInterpCode.Cancelled;
-                }
-
-                NcInterpCode code = this.RunStep();
-                if (code == NcInterpCode.Error)
-                {
-                    return NcInterpCode.Error;
-                }
-
-                if (code == NcInterpCode.EndOfProgram)
-                {
-                    this.ReportProgress(progress, true);
-                    return NcInterpCode.Ok;
-                }
-
-                this.ReportProgress(progress, false);
+                this.ReportProgress(progress, step == NcInterpCode.EndOfProgram);
+                return step == NcInterpCode.Ok && !cancellationToken.IsCancellationRequested;
+            });
+            if (code == NcInterpCode.Ok)
+            {
+                return NcInterpCode.Cancelled;
             }
+
+            return code == NcInterpCode.EndOfProgram ? NcInterpCode.Ok : code;
         }
 
         public IEnumerable<NcNormalizedLine> GetAllNormalizedContents(string[] contents)
@@ -163,23 +153,23 @@ namespace Solsarel.Cnc.Nc.Rs274
             }
 
             this.Start(contents, postMetaData, fileName ?? string.Empty, rootDirectoryPath);
-            while (!(this.state_.CallLevel == 0 && this.currentFile_ == this.mainFile_ && this.lineIndex_ >= lineNumber - 1))
+            bool Reached() => this.state_.CallLevel == 0 && this.currentFile_ == this.mainFile_ && this.lineIndex_ >= lineNumber - 1;
+            if (Reached())
             {
-                if (cancellationToken.IsCancellationRequested)
-                {
-                    return NcInterpCode.Cancelled;
-                }
-
-                NcInterpCode code = this.RunStep();
-                if (code != NcInterpCode.Ok)
-                {
-                    return code;
-                }
-
-                this.ReportProgress(progress, false);
+                return NcInterpCode.Complete;
             }
 
-            return NcInterpCode.Complete;
+            NcInterpCode code = this.RunWhile(step =>
+            {
+                this.ReportProgress(progress, false);
+                return step == NcInterpCode.Ok && !Reached() && !cancellationToken.IsCancellationRequested;
+            });
+            if (code != NcInterpCode.Ok)
+            {
+                return code;
+            }
+
+            return Reached() ? NcInterpCode.Complete : NcInterpCode.Cancelled;
         }
 
         public NcInterpCode ContinueParsingUntilNextMotion(ref NcCodeBlock block)
@@ -191,23 +181,12 @@ namespace Solsarel.Cnc.Nc.Rs274
             }
 
             this.motionBlock_ = null;
-            while (true)
-            {
-                NcInterpCode code = this.RunStep();
-                if (code != NcInterpCode.Ok)
-                {
-                    block = null;
-                    return code;
-                }
-
-                // All motions of a subroutine call belong to the calling line, so the call is
-                // finished before its block is handed out.
-                if (this.motionBlock_ != null && this.state_.CallLevel == 0)
-                {
-                    block = this.motionBlock_;
-                    return NcInterpCode.Complete;
-                }
-            }
+            // All motions of a subroutine call belong to the calling line, so the call is
+            // finished before its block is handed out.
+            NcInterpCode code = this.RunWhile(step => step == NcInterpCode.Ok && !(this.motionBlock_ != null && this.state_.CallLevel == 0));
+            bool found = this.motionBlock_ != null && this.state_.CallLevel == 0 && code != NcInterpCode.Error;
+            block = found ? this.motionBlock_ : null;
+            return found ? NcInterpCode.Complete : code;
         }
 
         public void SetNumberedParameters(IEnumerable<NcParameter> parameters)
@@ -285,6 +264,7 @@ namespace Solsarel.Cnc.Nc.Rs274
             this.machineState_.OriginIndex = origin >= 1 && origin <= 9 ? origin : 1;
             this.parameters_[ORIGIN_PARAMETER] = this.machineState_.OriginIndex;
 
+            this.oLineCache_.Clear();
             this.globals_.Clear();
             this.globals_["_VALUE"] = 0;
             this.globals_["_VALUE_RETURNED"] = 0;
@@ -329,6 +309,22 @@ namespace Solsarel.Cnc.Nc.Rs274
         /// Runs one line. Ok while the program goes on, EndOfProgram once it has ended, Error when
         /// the line failed (SavedError says why).
         /// </summary>
+        /// <summary>
+        /// Runs lines while the step says to go on, then brings the reported position up to date.
+        /// </summary>
+        private NcInterpCode RunWhile(Func<NcInterpCode, bool> goOn)
+        {
+            NcInterpCode code;
+            do
+            {
+                code = this.RunStep();
+            }
+            while (goOn(code));
+
+            this.machineState_.Position = this.GetProgramPosition();
+            return code;
+        }
+
         private NcInterpCode RunStep()
         {
             if (this.failed_)
@@ -380,7 +376,6 @@ namespace Solsarel.Cnc.Nc.Rs274
                 this.currentFile_ = this.nextFile_;
                 this.lineIndex_ = this.nextLineIndex_;
                 this.state_.FileName = this.currentFile_.FileName;
-                this.machineState_.Position = this.GetProgramPosition();
                 return this.ended_ ? NcInterpCode.EndOfProgram : NcInterpCode.Ok;
             }
             catch (Rs274Exception ex)

@@ -46,6 +46,8 @@ namespace Solsarel.Cnc.Nc.Rs274
             ("AND", 1), ("OR", 1), ("XOR", 1),
         };
 
+        private static readonly HashSet<int> KnownGCodes = new HashSet<int>((int[])Enum.GetValues(typeof(GCode)));
+
         private readonly IRs274ParameterSource parameters_;
         private string text_;
         private int pos_;
@@ -338,7 +340,7 @@ namespace Solsarel.Cnc.Nc.Rs274
             {
                 case 'G':
                     double code10 = Math.Round(value * 10);
-                    if (Math.Abs(value * 10 - code10) > 0.0001 || !Enum.IsDefined(typeof(GCode), (int)code10) || (int)code10 < 0)
+                    if (Math.Abs(value * 10 - code10) > 0.0001 || !KnownGCodes.Contains((int)code10) || code10 < 0)
                     {
                         throw new Rs274Exception(FormattableString.Invariant($"Unknown G code used: G{value}"));
                     }
