@@ -94,7 +94,7 @@ public class PlasmaDutyCycleMonitor : ReactiveObject, IDutyCycleMonitor
         var entry = dutyEntries_[i];
         if (!entry.Ended)
         {
-          totalMs += (now - entry.StartTime).TotalMilliseconds;
+          totalMs += Math.Min((now - entry.StartTime).TotalMilliseconds, PeriodMs);
         }
         else
         {

@@ -2,7 +2,7 @@ using Solsarel.Core.Command;
 using Solsarel.Core.Dialog;
 using Solsarel.Core.Files;
 using Solsarel.Core.Reactive;
-using Solsarel.Core.Serialization;
+using Solsarel.Core;
 using ReactiveUI;
 using System;
 using System.Linq;

@@ -1,3 +1,4 @@
+using System;
 using Pb = Bellefen.ProtocolBuffers;
 
 namespace Bellefen.Core
@@ -13,6 +14,11 @@ namespace Bellefen.Core
         private bool homing_;
         private bool inPosition_;
 
+        /// <summary>
+        /// Raised after an update that changed Homed or Homing.
+        /// </summary>
+        public event EventHandler HomingStatusChanged;
+
         public int Index { get; set; }
         public bool Enabled { get => enabled_; private set => RaiseAndSetIfChanged(ref enabled_, value); }
         public bool Fault { get => fault_; private set => RaiseAndSetIfChanged(ref fault_, value); }
@@ -25,11 +31,14 @@ namespace Bellefen.Core
         /// </summary>
         internal void UpdateFromPb(Pb.EmcStatusMotionAxis pb)
         {
+            var wasHomed = homed_;
+            var wasHoming = homing_;
             if (pb.ShouldSerializeEnabled()) Enabled = pb.Enabled;
             if (pb.ShouldSerializeFault()) Fault = pb.Fault;
             if (pb.ShouldSerializeHomed()) Homed = pb.Homed;
             if (pb.ShouldSerializeHoming()) Homing = pb.Homing;
             if (pb.ShouldSerializeInpos()) InPosition = pb.Inpos;
+            if (wasHomed != homed_ || wasHoming != homing_) HomingStatusChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

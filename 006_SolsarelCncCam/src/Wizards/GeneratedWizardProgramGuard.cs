@@ -227,8 +227,8 @@ namespace Solsarel.Cnc.Cam.Wizards
 		}
 
 		/// <summary>
-		/// Only the None run state enables inputs; a null transition disables them.
+		/// Only the Idle run state enables inputs; a null transition disables them.
 		/// </summary>
-		private void OnProgramRunStateChanged( AutoControlRunStateTransition state ) => SetInputsEnabled( state?.CurrentState == AutoControlRunState.None );
+		private void OnProgramRunStateChanged( AutoControlRunStateTransition state ) => SetInputsEnabled( state?.CurrentState == AutoControlRunState.Idle );
 	}
 }

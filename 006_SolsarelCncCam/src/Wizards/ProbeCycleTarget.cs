@@ -67,7 +67,7 @@ namespace Solsarel.Cnc.Cam.Wizards
 
             // Each probe is listed only when the controller knows its role and both attachment and
             // tool numbers are non-negative; a null controller yields an empty list.
-            if (probeController?.TryGetProbeByRole(ProbeRole.PlasmaTorch, out _, out var plasmaTorchMachineDefinition) == true &&
+            if (probeController?.TryGetProbeByRole(ProbeRole.Ohmic, out _, out var plasmaTorchMachineDefinition) == true &&
                 plasmaTorchMachineDefinition.AttachmentNumber >= 0 &&
                 plasmaTorchMachineDefinition.ToolNumber >= 0)
             {

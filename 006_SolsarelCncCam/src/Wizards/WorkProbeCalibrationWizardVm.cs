@@ -76,7 +76,7 @@ namespace Solsarel.Cnc.Cam.Wizards {
             this.Title = Translator.Translate("Work Probe Calibration");
 
             // Discover the single eligible work probe and resolve its assignments.
-            this.WorkProbeInstalled = probeController.TryGetProbeByRole(ProbeRole.Work, out this.probeIndex_, out var probeDef);
+            this.WorkProbeInstalled = probeController.TryGetProbeByRole(ProbeRole.WorkProbe, out this.probeIndex_, out var probeDef);
             // Without a work probe the numbers are set to -1 so AttachmentResolved is false and
             // generation stays disabled; the M codes become 0 so no enable or disable line is
             // emitted.

@@ -50,7 +50,7 @@ namespace Solsarel.Cnc.Cam.Wizards
       Title = Translator.Translate("Work Probe");
 
       // machineId is not used afterwards; only the probe definition matters here.
-      var isWorkProbeAvailable = probeController.TryGetProbeByRole(ProbeRole.Work, out var machineId, out var probeDefinition);
+      var isWorkProbeAvailable = probeController.TryGetProbeByRole(ProbeRole.WorkProbe, out var machineId, out var probeDefinition);
       // An empty channel name stands for "no work probe", and ExecuteProbeOverride never sends a
       // command for it.
       activationChannelName_ = isWorkProbeAvailable ? probeDefinition.ActivationChannelName : string.Empty;

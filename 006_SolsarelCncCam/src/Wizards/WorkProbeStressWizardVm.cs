@@ -127,7 +127,7 @@ namespace Solsarel.Cnc.Cam.Wizards
 
             Title = Translator.Translate("Work Probe Stress");
             ProbeMachineDef found = default;
-            WorkProbeInstalled = probeController_.TryGetProbeByRole(ProbeRole.WorkProbe, ref probeIndex_, ref found);
+            WorkProbeInstalled = probeController_.TryGetProbeByRole(ProbeRole.WorkProbe, out probeIndex_, out found);
             attachmentNumber_ = WorkProbeInstalled ? found.AttachmentNumber : -1;
             enableMCode_ = WorkProbeInstalled ? found.EnableMCode : 0;
             disableMCode_ = WorkProbeInstalled ? found.DisableMCode : 0;

@@ -3,7 +3,8 @@ using Bellefen.Core;
 namespace Solsarel.Cnc.Machine.Io
 {
     /// <summary>
-    /// Returns an empty string for outputs not backed by a HalFloatOutput.
+    /// Returns an empty string for outputs not backed by a HalFloatOutput. The name is the one a
+    /// program reads the pin by, "_hal[pin]", so the interpreter parameters sent under it are found.
     /// </summary>
     public static class HalMachineIoExtensions
     {
@@ -11,7 +12,7 @@ namespace Solsarel.Cnc.Machine.Io
         {
             if (pin is HalFloatOutput floatOutput)
             {
-                return floatOutput.HalName;
+                return "_hal[" + floatOutput.HalName.Substring(floatOutput.HalName.IndexOf('.') + 1) + "]";
             }
             return string.Empty;
         }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Solsarel.Core;
 using Solsarel.Core.Files;
+using Newtonsoft.Json;
 
 namespace Solsarel.Cnc.Cam.Wizards.Cutting
 {
@@ -17,6 +18,11 @@ namespace Solsarel.Cnc.Cam.Wizards.Cutting
 
   public partial class TubeCutNest : IFileSerializableObject
   {
+    /// <summary>
+    /// Where the nest was loaded from or is saved to; not part of the file.
+    /// </summary>
+    [JsonIgnore]
+    public string Path { get; set; }
     public double TubeDiameter { get; set; }
     public double PartSpacing { get; set; }
     public double LeadInLength { get; set; }

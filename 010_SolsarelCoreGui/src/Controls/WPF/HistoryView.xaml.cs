@@ -64,7 +64,7 @@ namespace Solsarel.Core.Gui.Controls.WPF
         {
             if (ViewModel?.SelectedEntry is IClipboardTextProvider clipboardProvider)
             {
-                Clipboard.SetText(clipboardProvider.ClipboardText);
+                System.Windows.Clipboard.SetText(clipboardProvider.ClipboardText);
             }
             e.Handled = true;
         }

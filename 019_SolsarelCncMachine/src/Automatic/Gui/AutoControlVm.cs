@@ -33,7 +33,7 @@ namespace Solsarel.Cnc.Machine.Automatic.Gui
             this.autoController_ = autoController ?? throw new ArgumentNullException(nameof(autoController));
             Title = Translator.Translate("Automatic");
 
-            runVm_ = new AutoControlToolbarItemVm(ReactiveCommand.Create(() => autoController_.SendRun(), autoController_.RunEnabledObs.ObserveOn(SchedulerProvider.Dispatcher)))
+            runVm_ = new AutoControlToolbarItemVm(ReactiveCommand.Create(() => autoController_.SendRun(0), autoController_.RunEnabledObs.ObserveOn(SchedulerProvider.Dispatcher)))
             {
                 Title = Translator.Translate("Run"),
                 IconKind = "Play",

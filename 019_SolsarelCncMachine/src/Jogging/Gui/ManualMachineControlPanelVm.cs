@@ -220,7 +220,7 @@ namespace Solsarel.Cnc.Machine.Jogging.Gui
 
 			var zeroAllCommandEnabled = this.WhenAnyValue(
 					x => x.SelectedWorkOffset,
-					selected => selected != null)
+					(WorkOffset selected) => selected != null)
 				.CombineLatest(mdiCommand.EnabledObs, (hasSelection, mdiEnabled) => hasSelection && mdiEnabled)
 				.ObserveOn(SchedulerProvider.Dispatcher);
 			ZeroAllCommand = ReactiveCommand.Create(() =>

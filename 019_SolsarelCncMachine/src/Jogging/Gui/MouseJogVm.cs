@@ -92,7 +92,7 @@ namespace Solsarel.Cnc.Machine.Jogging.Gui
                 // Axis view models exist only while the view is active; DisposeMany disposes them
                 // when they are removed or the subscription ends.
                 AxisJogControllers.Connect()
-                                .Transform((x) => new MouseAxisJogVm(x, SchedulerProvider), invokeOnEveryRefresh: false)
+                                .Transform((x) => new MouseAxisJogVm(x, SchedulerProvider), transformOnRefresh: false)
                                 .Sort(SortExpressionComparer<MouseAxisJogVm>.Ascending(x => x.AxisIndex))
                                 .ObserveOn(SchedulerProvider.Dispatcher)
                                 .Bind(out axisJogProxies_, 25)

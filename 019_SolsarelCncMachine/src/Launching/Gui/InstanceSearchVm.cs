@@ -43,10 +43,13 @@ namespace Solsarel.Cnc.Machine.Launching.Gui
         public InstanceSearchVm(
             ISchedulerProvider schedulerProvider,
             ITranslationProvider translator,
-            IObservableCache<ServiceDescriptor, string> descriptors)
+            IObservableCache<ServiceDescriptor, string> descriptors,
+            string controllerAddress = null)
             : base(schedulerProvider, translator)
         {
             this.descriptors_ = descriptors ?? throw new ArgumentNullException(nameof(descriptors));
+            // The address defaults to the one LaunchingSettings holds for the machine.
+            var address = controllerAddress ?? new LaunchingSettings().UnicastIpAddress;
             this.WindowTitle = Translator.Translate("Searching for controller...");
 
             this.WhenActivated(disposables =>
@@ -63,7 +66,7 @@ namespace Solsarel.Cnc.Machine.Launching.Gui
                     {
                         // The search is repeated on each change. While no descriptor has that
                         // address, SelectedInstance is reset to null and the view stays open.
-                        SelectedInstance = descriptors_.Items.FirstOrDefault(x => x.IPAddress == "172.29.215.3");
+                        SelectedInstance = descriptors_.Items.FirstOrDefault(x => x.IPAddress == address);
                         if (SelectedInstance != null)
                         {
                             Close = true;

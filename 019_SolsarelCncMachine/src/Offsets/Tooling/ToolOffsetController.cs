@@ -19,6 +19,7 @@ using Serilog;
 using Bellefen.Core;
 using System.Threading;
 using AxisPresenceFlags = Solsarel.Cnc.Machine.Pose.AxisPresenceFlags;
+using Position = Solsarel.Core.Numeric.Position;
 
 namespace Solsarel.Cnc.Machine.Offsets.Tooling
 {

@@ -360,7 +360,7 @@ namespace Solsarel.Cnc.Machine.Offsets.Work
                 if (mdi_.Enabled)
                 {
                     log_.Information("Work offset MDI sync command sent OffsetIndex={OffsetIndex} Command={Command}", command.OffsetIndex, mdiLine.ToString());
-                    mdi_.Execute(new MachineMdiCommand(mdiLine.ToString(), 120000, synchToMachine: true));
+                    mdi_.Execute(new MachineMdiCommand(mdiLine.ToString(), 120000, forceSync: true));
                 }
             }
             finally

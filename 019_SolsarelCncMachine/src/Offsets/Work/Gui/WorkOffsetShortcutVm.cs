@@ -154,7 +154,7 @@ namespace Solsarel.Cnc.Machine.Offsets.Work.Gui
                     // Y0.0".
                     var mdiString = builder.ToString().Trim();
 
-                    mdiCommand_.Execute(new MachineMdiCommand(mdiString, Timeout: 120000, ShowStatus: true, ShowUi: true));
+                    mdiCommand_.Execute(new MachineMdiCommand(mdiString, timeoutms: 120000, forceSync: true, hideFromHistory: true));
                 },
                 mdiCommand_.EnabledObs.ObserveOn(SchedulerProvider.Dispatcher));
 
@@ -172,8 +172,8 @@ namespace Solsarel.Cnc.Machine.Offsets.Work.Gui
 
                     // M106 P0 is queued before the probe move, so the two commands always go out
                     // in this order.
-                    mdiCommand_.Execute(new MachineMdiCommand("M106 P0", Timeout: 120000, ShowStatus: true, ShowUi: true));
-                    mdiCommand_.Execute(new MachineMdiCommand(probeDepth, Timeout: 120000, ShowStatus: true, ShowUi: true));
+                    mdiCommand_.Execute(new MachineMdiCommand("M106 P0", timeoutms: 120000, forceSync: true, hideFromHistory: true));
+                    mdiCommand_.Execute(new MachineMdiCommand(probeDepth, timeoutms: 120000, forceSync: true, hideFromHistory: true));
                 },
                 mdiCommand_.EnabledObs.ObserveOn(SchedulerProvider.Dispatcher));
 
@@ -251,7 +251,7 @@ namespace Solsarel.Cnc.Machine.Offsets.Work.Gui
                             {
                                 // The offset name is sent on its own as the MDI line, and only
                                 // while MDI is enabled; otherwise the change is dropped.
-                                mdiCommand_.Execute(new MachineMdiCommand(x ?? "", Timeout: 120000, ShowStatus: true, ShowUi: true));
+                                mdiCommand_.Execute(new MachineMdiCommand(x ?? "", timeoutms: 120000, forceSync: true, hideFromHistory: true));
                             }
                         }
                     })

@@ -59,6 +59,104 @@ namespace Solsarel.Cnc.Machine.Offsets.Work.Gui
         }
 
 
+        public WorkOffsetsVm(EditingVmCommonServices services,
+            IWorkOffsetController workOffsetController,
+            ICommandHandler<LockKeysCommand> keyLocker)
+            : base(services?.SchedulerProvider, services?.Translator)
+        {
+            services_ = services ?? throw new ArgumentNullException(nameof(services));
+            workOffsetController_ = workOffsetController ?? throw new ArgumentNullException(nameof(workOffsetController));
+            keyLocker_ = keyLocker ?? throw new ArgumentNullException(nameof(keyLocker));
+            loopGuard_ = new FeedbackLoopGuard("WorkOffsets", maximumCount: 50, windowMilliseconds: 2000);
+            isReadOnly_ = true;
+
+            Title = Translator.Translate("Work Offsets");
+
+            // Rows are keyed by offset index, as the tool offset rows are.
+            editableVms_ = new SourceCache<WorkOffsetVm, int>(x => x.IndexVm);
+
+            this.WhenActivated(disposables =>
+            {
+                workOffsetController_.EnabledObs
+                    .StartWith(workOffsetController_.Enabled)
+                    .ObserveOn(SchedulerProvider.Dispatcher)
+                    .Subscribe(enabled =>
+                    {
+                        IsReadOnly = !enabled;
+                        if (!enabled) RestoreControllerValues();
+                    })
+                    .DisposeWith(disposables);
+
+                disposableKeyLocker_ = new DisposableKeyLocker(keyLocker_).DisposeWith(disposables);
+
+                editableVms_.Clear();
+                RestoreControllerValues();
+
+                workOffsetController_.Offsets
+                    .Connect()
+                    .ObserveOn(SchedulerProvider.Dispatcher)
+                    .Subscribe(changes =>
+                    {
+                        applyingFromController_ = true;
+                        try
+                        {
+                            editableVms_.Edit(innercache =>
+                            {
+                                foreach (var change in changes)
+                                {
+                                    if (change.Reason == ChangeReason.Add || change.Reason == ChangeReason.Update)
+                                    {
+                                        AddOrUpdateVm(innercache, change.Current);
+                                    }
+                                }
+                            });
+                        }
+                        finally
+                        {
+                            applyingFromController_ = false;
+                        }
+                    })
+                    .DisposeWith(disposables);
+
+                editableVms_.Connect()
+                    .Sort(SortExpressionComparer<WorkOffsetVm>.Ascending(x => x.IndexVm))
+                    .Bind(out editableVmsRo_)
+                    .Subscribe()
+                    .DisposeWith(disposables);
+                this.RaisePropertyChanged(nameof(EditableVms));
+
+                // A row edit is sent to the controller as the new value of the active axes of
+                // that offset; controller echoes and unchanged values are not sent.
+                editableVms_.Connect()
+                    .WhenValueChanged(x => x.Model, notifyOnInitialValue: true)
+                    .Subscribe(offset =>
+                    {
+                        if (applyingFromController_ || offset == null) return;
+
+                        if (!workOffsetController_.Enabled)
+                        {
+                            RestoreControllerValues();
+                            return;
+                        }
+
+                        var matchingOffset = workOffsetController_.GetIndexedOffset(offset.Index);
+                        if (matchingOffset == null) return;
+
+                        if (offset == matchingOffset.GetInNewUnits(
+                                services_.UnitDetailProvider.GetUserUnit(UnitDetailType.Linear),
+                                services_.UnitDetailProvider.GetUserUnit(UnitDetailType.Angular)))
+                            return;
+
+                        if (!loopGuard_.Allow()) return;
+
+                        log_.Information("Work offset edit syncing to control OffsetIndex={OffsetIndex}", offset.Index);
+                        workOffsetController_.Execute(
+                            new MachineWorkOffsetCommand(offset.Index, workOffsetController_.ActiveAxes, -1, offset.Offset));
+                    })
+                    .DisposeWith(disposables);
+            });
+        }
+
         /// <summary>
         /// The flag is set for the whole batch edit and is cleared in finally even if an update
         /// throws, so changes made here can be told apart from user edits.

@@ -224,12 +224,12 @@ namespace Solsarel.Cnc.Nc.Rs274
                     this.pos_++;
                 }
 
-                if (start == this.pos_)
+                if (!uint.TryParse(this.text_.Substring(start, this.pos_ - start), NumberStyles.None, CultureInfo.InvariantCulture, out uint n))
                 {
                     throw new Rs274Exception("Bad format of line number");
                 }
 
-                line.NNumber = uint.Parse(this.text_.Substring(start, this.pos_ - start), CultureInfo.InvariantCulture);
+                line.NNumber = n;
             }
 
             if (this.Peek() == 'O')

@@ -1,0 +1,31 @@
+// Stand-in for the ReactiveUI.WPF package: ReactiveUserControl<TViewModel>, a UserControl that is
+// the view of a view model (IViewFor), with ViewModel as a dependency property.
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ReactiveUI
+{
+    public class ReactiveUserControl<TViewModel> : UserControl, IViewFor<TViewModel>
+        where TViewModel : class
+    {
+        public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(
+            nameof(ViewModel),
+            typeof(TViewModel),
+            typeof(ReactiveUserControl<TViewModel>),
+            new PropertyMetadata(null));
+
+        public TViewModel BindingRoot => ViewModel;
+
+        public TViewModel ViewModel
+        {
+            get => (TViewModel)GetValue(ViewModelProperty);
+            set => SetValue(ViewModelProperty, value);
+        }
+
+        object IViewFor.ViewModel
+        {
+            get => ViewModel;
+            set => ViewModel = (TViewModel)value;
+        }
+    }
+}
