@@ -1,16 +1,11 @@
 using DynamicData.Alias;
-using Solsarel.Cnc.Configuration.Machine.Geometry;
-using Solsarel.Cnc.Configuration.Machine.Types;
 using Solsarel.Cnc.Machine.Automatic;
-using Solsarel.Cnc.Machine.GraphicsDisplay;
-using Solsarel.Cnc.Machine.Geometry;
 using Solsarel.Core.Reactive;
 using Solsarel.Core.Translation;
 using Solsarel.Core.Gui;
 using ReactiveUI;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using Solsarel.Core.Gui.RelayCommand;
 
 namespace Solsarel.Cnc.Cam {
 	public class CamGraphicDisplayVm : VmBase {

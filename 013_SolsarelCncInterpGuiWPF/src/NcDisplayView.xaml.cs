@@ -54,7 +54,7 @@ public partial class NcDisplayView : NcDisplayViewBase
 
                             vm => vm.NcCodeVisible,
 
-                            view => view.bdrCode.IsVisible)
+                            view => view.bdrCode.Visibility)
 
                 .DisposeWith(disposables);
         });

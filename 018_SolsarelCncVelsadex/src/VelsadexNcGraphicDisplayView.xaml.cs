@@ -539,9 +539,9 @@ namespace Solsarel.Cnc.Velsadex
 
          if(feedReference != null)
          {
-            if(block == ViewModel.UserSelection && block.XyzNearFeed.HasValue)
+            if(block == ViewModel.UserSelection && block.XyzNearFeed != null)
             {
-               AddSelectionOverlay(feedReference, block.XyzNearFeed.Value.GetPoint3d(), block.Progress);
+               AddSelectionOverlay(feedReference, block.XyzNearFeed.GetPoint3d(), block.Progress);
             }
             else
             {
@@ -1821,7 +1821,7 @@ namespace Solsarel.Cnc.Velsadex
          {
             angle = Math.Atan2(vector.Y, vector.X);
          }
-         else if(plane.AxisZ == Vector3D.AxisY)
+         else if(plane.AxisZ == Vector3D.AxisY || plane.AxisZ == -1 * Vector3D.AxisY)
          {
             angle = Math.Atan2(vector.Z, vector.X);
          }

@@ -204,7 +204,7 @@ namespace Solsarel.SheetCam
 			sb.AppendLine(FormattableString.Invariant($"Diameter={0.254:F2}"));
 			sb.AppendLine(FormattableString.Invariant($"Plunge\\ rate={att.PlungeFeedRate.Value * machineToMetric:F2}"));
 			sb.AppendLine(FormattableString.Invariant($"Start\\ delay={att.OnDwell.Value}"));
-			sb.AppendLine(FormattableString.Invariant($"Pause\\ at\\ end\\ of\\ cut\\={att.OffDwell.Value}"));
+			sb.AppendLine(FormattableString.Invariant($"Pause\\ at\\ end\\ of\\ cut={att.OffDwell.Value}"));
 			sb.AppendLine(FormattableString.Invariant($"Wiggle\\ length=0"));
 			sb.AppendLine(FormattableString.Invariant($"Pierce\\ Height=0"));
 			sb.AppendLine(FormattableString.Invariant($"Cut\\ Height={att.OperationalHeight.Value * machineToMetric:F2}"));

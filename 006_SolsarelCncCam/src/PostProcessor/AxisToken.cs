@@ -1,7 +1,7 @@
 namespace Solsarel.Cnc.Cam.PostProcessor
 {
 	using Solsarel.Cnc.Cam;
-	using static Solsarel.Cnc.Cam.PostConstants;
+	using static Solsarel.Cnc.Cam.PostProcessor.PostConstants;
 	
 	/// <summary>
 	/// An axis paired with the text it writes in place of a number; the text is kept as modal

@@ -3,7 +3,7 @@ namespace Solsarel.Cnc.Cam.PostProcessor
 	using System;
 	using System.Linq;
 	using Solsarel.Core.Units;
-	using static Cnc.Cam.PostConstants;
+	using static Cnc.Cam.PostProcessor.PostConstants;
 
 	/// <summary>
 	/// The solsarel post processor

@@ -370,9 +370,9 @@ namespace Solsarel.Cnc.Cam.Wizards {
                wStartValue = tiltHead.WPlasmaCutPosition.Value * conversion;
             }
             WizardHelpers.AppendProbeStartup(sb, SelectedProbeTarget, useWAxis, useBAxis,
-               includeZMove: false, includeTip: true,
-               fileName: "paxis_alignment_move",
-               wValue: WizardHelpers.GetDoubleAsInvariantString(wStartValue, valueFormat));
+               useExistingOrigin: false, centerlineMoveUsesX: true,
+               centerlineMoveLabel: "paxis_alignment_move",
+               wOffsetValue: WizardHelpers.GetDoubleAsInvariantString(wStartValue, valueFormat));
          }
 
          sb.AppendLine();

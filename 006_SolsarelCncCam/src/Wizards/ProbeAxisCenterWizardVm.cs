@@ -438,7 +438,7 @@ namespace Solsarel.Cnc.Cam.Wizards
                 text,
                 "axiscenter",
                 progress: null,
-                onSourceWritten: programGuard_.MarkGenerated));
+                fileCreated: programGuard_.MarkGenerated));
         }
 
         /// <summary>

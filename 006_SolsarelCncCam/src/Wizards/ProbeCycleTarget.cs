@@ -82,7 +82,7 @@ namespace Solsarel.Cnc.Cam.Wizards
                     isWorkProbe: false));
             }
 
-            if (probeController?.TryGetProbeByRole(ProbeRole.WorkProbe, out _, out var workProbeMachineDefinition) == true &&
+            if (probeController?.TryGetProbeByRole(ProbeRole.WorkProbe, out var workProbeIndex, out var workProbeMachineDefinition) == true &&
                 workProbeMachineDefinition.AttachmentNumber >= 0 &&
                 workProbeMachineDefinition.ToolNumber >= 0)
             {
@@ -91,7 +91,7 @@ namespace Solsarel.Cnc.Cam.Wizards
                 string invalidReason = string.Empty;
                 // When the machine defines the probe but its configuration is missing, the target
                 // is still added so the wizard can show InvalidReason instead of hiding the probe.
-                var workProbeConfiguration = probeController.Probes.Lookup(workProbeMachineDefinition.Id);
+                var workProbeConfiguration = probeController.Probes.Lookup(workProbeIndex);
                 if (workProbeConfiguration.HasValue)
                 {
                     probeDiameter = workProbeConfiguration.Value.Diameter.Value;

@@ -11,7 +11,6 @@ using Solsarel.Core.Command;
 using Solsarel.Core.Gui;
 using Solsarel.Core.Reactive;
 using Solsarel.Core.Translation;
-using Solsarel.Core.Translation.Gui;
 using Solsarel.Core.Units;
 using System;
 using System.Linq;
@@ -1122,7 +1121,7 @@ namespace Solsarel.Cnc.Cam.Wizards
 
         private static string GetTubeAxisWord(int axisIndex)
         {
-            return axisIndex == 1 ? "X" : "Y";
+            return axisIndex == 1 || axisIndex == 3 ? "X" : "Y";
         }
 
         private static int GetStationPayloadValueCount(int stationCount)

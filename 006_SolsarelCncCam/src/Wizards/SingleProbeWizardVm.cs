@@ -15,7 +15,6 @@ using Solsarel.Cnc.Machine.Automatic;
 using Solsarel.Cnc.Machine.Offsets;
 using Solsarel.Cnc.Machine.Offsets.Work;
 using Solsarel.Cnc.Machine.Probing;
-using Solsarel.Cnc.Machine.Sockets;
 using Solsarel.Core.Command;
 using Solsarel.Core.Gui;
 using Solsarel.Core.Reactive;

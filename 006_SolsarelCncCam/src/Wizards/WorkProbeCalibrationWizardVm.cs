@@ -411,13 +411,13 @@ namespace Solsarel.Cnc.Cam.Wizards {
 
             ResultOffsetText = FormattableString.Invariant(
                 $"X {cx:0.0000}   Y {cy:0.0000}   Z {cz:0.0000} {unitAbbr}");
-            ResultRadiiText = FormattableString.Invariant(
+            ResultRadiiText = string.Create(System.Globalization.CultureInfo.InvariantCulture,
                 $"X+ {xPlus:0.0000} ({xPlus - enteredRadius:+0.0000;-0.0000})   " +
                 $"X- {xMinus:0.0000} ({xMinus - enteredRadius:+0.0000;-0.0000})   " +
                 $"Y+ {yPlus:0.0000} ({yPlus - enteredRadius:+0.0000;-0.0000})   " +
                 $"Y- {yMinus:0.0000} ({yMinus - enteredRadius:+0.0000;-0.0000})   " +
                 $"Z {zUpper:0.0000} ({zUpper - enteredRadius:+0.0000;-0.0000})");
-            ResultDepthText = FormattableString.Invariant(
+            ResultDepthText = string.Create(System.Globalization.CultureInfo.InvariantCulture,
                 $"Bore depth {measuredDepth:0.0000} {unitAbbr}" +
                 $"   (gauge {BoreDepthVm.UserInput.Value:0.0000})");
 
@@ -593,7 +593,7 @@ namespace Solsarel.Cnc.Cam.Wizards {
         private string BuildCurrentFingerprint() {
             var position = ReferencePositionVm.Model;
             var pos = position?.Position;
-            return FormattableString.Invariant(
+            return string.Create(System.Globalization.CultureInfo.InvariantCulture,
                 $"{position?.LinearUnits?.Abbreviation}|{position?.AngularUnits?.Abbreviation}|" +
                 $"{pos?.X:R}|{pos?.Y:R}|{pos?.Z:R}|" +
                 $"{StylusDiameterVm.UserInput.Value:R}|{BoreDiameterVm.UserInput.Value:R}|{BoreDepthVm.UserInput.Value:R}|" +

@@ -77,9 +77,9 @@ namespace Solsarel.Cnc.Cam.Wizards
           .ObserveOn(SchedulerProvider.Dispatcher)
         : Observable.Return(false);
 
-      // Start lowers the probe and Stop raises it again.
-      LowerProbe = ReactiveCommand.Create(() => ExecuteProbeOverride(MachineDeviceOutputOverrideCommandType.Start), canUpdateObs);
-      RaiseProbe = ReactiveCommand.Create(() => ExecuteProbeOverride(MachineDeviceOutputOverrideCommandType.Stop), isActiveObs);
+      // ForceOn lowers the probe and Release raises it again.
+      LowerProbe = ReactiveCommand.Create(() => ExecuteProbeOverride(MachineDeviceOutputOverrideCommandType.ForceOn), canUpdateObs);
+      RaiseProbe = ReactiveCommand.Create(() => ExecuteProbeOverride(MachineDeviceOutputOverrideCommandType.Release), isActiveObs);
     }
 
     private bool GetWorkProbeOverrideBinding(out DeviceOutputOverrideBinding binding)

@@ -497,7 +497,7 @@ namespace Solsarel.Cnc.Cam.Wizards
         {
             ProbeConfig probe;
             TryGetProbeInActiveUnits(out probe);
-            return FormattableString.Invariant(
+            return string.Create(CultureInfo.InvariantCulture,
                 $"{activeLinearUnit_?.Abbreviation}|{CycleCountVm.UserInput.Value}|" +
                 $"{BoreDiameterVm.UserInput.Value:R}|{BoreDepthVm.UserInput.Value:R}|" +
                 $"{probeIndex_}|{attachmentNumber_}|{probe?.Diameter.Value:R}|" +

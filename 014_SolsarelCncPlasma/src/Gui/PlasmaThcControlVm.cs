@@ -21,7 +21,7 @@ namespace Solsarel.Cnc.Plasma.Gui
         /// Tolerance for treating the edge sensitivity as exactly 1, so a value such as 1.0000001
         /// still shows as Default.
         /// </summary>
-        static double EDGE_VARIANCE = Math.Pow(10, -6);       // must be less than one millionth to be equal to 1
+        static double EDGE_VARIANCE = Math.Pow(10, 6);        // must be less than one millionth to be equal to 1
 
         public PlasmaThcControlVm(ISchedulerProvider schedulerProvider, ITranslationProvider translator, IUnitDetailProvider unitProvider, UnitDetail machineLinearUnit,
             PlasmaThcHalComponent thcHalComponent, ICommandHandler<PlasmaThcEdgeModifierCommand> edgeModifierHandler, IFactory<MenuEntryVmBase, MenuVmFactoryArgs> menuVmFactory)

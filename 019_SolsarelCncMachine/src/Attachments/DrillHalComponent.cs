@@ -112,11 +112,11 @@ namespace Solsarel.Cnc.Machine.Attachments
 
         public DrillHalComponent(MachineHalGuiCompConfig config) : base(ComponentName, true, null)
         {
-            // Each pin direction pairs with the opposite wrapper: In pins are wrapped as outputs
-            // written from here, and Out pins as inputs read from HAL.
-            DrillEnable = new HalBitOutput(AddBitPin("enable", HalPinDirection.In));
-            UserPurgeTarget = new HalInt32Output(AddS32Pin("user-purge-target", HalPinDirection.In));
-            UserOverride = new HalBitInput(AddBitPin("user-in", HalPinDirection.Out), false);
+            // Directions match the configuration's gui-drill pins: Out pins are written from here
+            // and sent to HAL, In pins take the values HAL reports.
+            DrillEnable = new HalBitOutput(AddBitPin("enable", HalPinDirection.Out));
+            UserPurgeTarget = new HalInt32Output(AddS32Pin("user-purge-target", HalPinDirection.Out));
+            UserOverride = new HalBitInput(AddBitPin("user-in", HalPinDirection.In), false);
 
             // Discover how many drills to create.
             var drills = new List<DrillStationBinding>();
@@ -125,15 +125,15 @@ namespace Solsarel.Cnc.Machine.Attachments
             if (HasDrill(config, 1))
             {
                 // These properties stay null when drill 1 is absent from the configuration.
-                Drill1Purged = new HalBitInput(AddBitPin("drill1-purged", HalPinDirection.Out), false);
-                Drill1Overload = new HalBitInput(AddBitPin("drill1-overload", HalPinDirection.Out), false);
+                Drill1Purged = new HalBitInput(AddBitPin("drill1-purged", HalPinDirection.In), false);
+                Drill1Overload = new HalBitInput(AddBitPin("drill1-overload", HalPinDirection.In), false);
                 drills.Add(CreateDrillBinding(1, Drill1Purged, Drill1Overload));
             }
 
             if (HasDrill(config, 2))
             {
-                Drill2Purged = new HalBitInput(AddBitPin("drill2-purged", HalPinDirection.Out), false);
-                Drill2Overload = new HalBitInput(AddBitPin("drill2-overload", HalPinDirection.Out), false);
+                Drill2Purged = new HalBitInput(AddBitPin("drill2-purged", HalPinDirection.In), false);
+                Drill2Overload = new HalBitInput(AddBitPin("drill2-overload", HalPinDirection.In), false);
                 drills.Add(CreateDrillBinding(2, Drill2Purged, Drill2Overload));
             }
             
@@ -141,8 +141,8 @@ namespace Solsarel.Cnc.Machine.Attachments
             if (HasDrill(config, 3))
             {
                 drills.Add(CreateDrillBinding(3,
-                    new HalBitInput(AddBitPin("drill3-purged", HalPinDirection.Out), false),
-                    new HalBitInput(AddBitPin("drill3-overload", HalPinDirection.Out), false)));
+                    new HalBitInput(AddBitPin("drill3-purged", HalPinDirection.In), false),
+                    new HalBitInput(AddBitPin("drill3-overload", HalPinDirection.In), false)));
             }
 
             Drills = drills.AsReadOnly();
@@ -161,12 +161,12 @@ namespace Solsarel.Cnc.Machine.Attachments
         /// </summary>
         private DrillStationBinding CreateDrillBinding(int drillNumber, IMachineInput<bool> purged, IMachineInput<bool> overload)
             => new DrillStationBinding(drillNumber,
-                new HalBitInput(AddBitPin($"drill{drillNumber}-enable", HalPinDirection.Out), false),
+                new HalBitInput(AddBitPin($"drill{drillNumber}-enable", HalPinDirection.In), false),
                 purged,
                 overload,
-                userPurgeActive: new HalBitInput(AddBitPin($"drill{drillNumber}-user-purge-active", HalPinDirection.Out), false),
-                motionLiftActive: new HalBitInput(AddBitPin($"drill{drillNumber}-motion-lift-active", HalPinDirection.Out), false),
-                effectiveLiftCommand: new HalBitInput(AddBitPin($"drill{drillNumber}-effective-lift-cmd", HalPinDirection.Out), false));
+                userPurgeActive: new HalBitInput(AddBitPin($"drill{drillNumber}-user-purge-active", HalPinDirection.In), false),
+                motionLiftActive: new HalBitInput(AddBitPin($"drill{drillNumber}-motion-lift-active", HalPinDirection.In), false),
+                effectiveLiftCommand: new HalBitInput(AddBitPin($"drill{drillNumber}-effective-lift-cmd", HalPinDirection.In), false));
 
         private HalPin AddBitPin(string name, HalPinDirection direction)
         {

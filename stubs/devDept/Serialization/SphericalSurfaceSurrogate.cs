@@ -23,9 +23,10 @@ namespace devDept.Serialization
 
         public SphericalSurfaceSurrogate() { }
 
-        public SphericalSurfaceSurrogate(SphericalSurface surface)
+        /// <summary>The surrogate of a sphere entity (a revolved surface with a sphere primitive).</summary>
+        public SphericalSurfaceSurrogate(RevolvedSurface surface)
         {
-            Primitive = surface.Primitive;
+            Primitive = (GSphericalSurface)surface.Primitive;
         }
     }
 }

@@ -1,6 +1,5 @@
 using DynamicData.Binding;
 using Solsarel.Core;
-using Solsarel.Core.GUI.Core;
 using Solsarel.Tech.Plasma;
 using ReactiveUI;
 using System;

@@ -18,5 +18,11 @@ namespace Solsarel.Tech.Plasma.Gui.Selection.WPF.Interface
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// The view model offers ApplyOverride as a method, not a command; the button's IsEnabled
+        /// follows CanApplyOverride in the XAML.
+        /// </summary>
+        private void btnApplyOverride_Click(object sender, RoutedEventArgs e) { ViewModel?.ApplyOverride(); }
     }
 }

@@ -1,5 +1,4 @@
 using DynamicData;
-using Solsarel.Tech.Plasma.Gui.Selection.Interface;
 using ReactiveUI;
 using System;
 using System.Collections.ObjectModel;

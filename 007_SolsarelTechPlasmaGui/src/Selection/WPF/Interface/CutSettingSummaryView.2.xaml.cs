@@ -10,7 +10,7 @@ namespace Solsarel.Tech.Plasma.Gui.Selection.WPF.Interface;
 /// XAML cannot name a generic type as its root element, so this non-generic subclass exists for the
 /// markup to derive from.
 /// </summary>
-public class CutSettingSummaryViewBase : ReactiveUserControl<CutSettingSummaryVm>  {}
+public partial class CutSettingSummaryViewBase : ReactiveUserControl<CutSettingSummaryVm>  {}
 
 /// <summary>
 /// Interaction logic for CutSettingSummaryView.xaml

@@ -154,7 +154,7 @@ namespace Solsarel.Tech.Plasma.Gui.Selection.WPF.Interface
     /// The view derives from PlasmaSelectionSummaryViewBase, which is not this class; this base is
     /// typed to CutSettingSummaryVm.
     /// </summary>
-    public class CutSettingSummaryViewBase : ReactiveUserControl<CutSettingSummaryVm>
+    public partial class CutSettingSummaryViewBase : ReactiveUserControl<CutSettingSummaryVm>
     {
         #region Constructor
         public CutSettingSummaryViewBase()

@@ -1,4 +1,3 @@
-using Solsarel.Core.GUI.Core;
 using Solsarel.Tech.Plasma;
 using ReactiveUI;
 using System.Windows;

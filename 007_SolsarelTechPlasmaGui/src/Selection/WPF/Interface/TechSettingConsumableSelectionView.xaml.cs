@@ -1,4 +1,3 @@
-using Solsarel.Tech.Plasma.Gui.Selection.Interface;
 using ReactiveUI;
 
 namespace Solsarel.Tech.Plasma.Gui.Selection.WPF.Interface

@@ -3,7 +3,7 @@ using System;
 namespace Solsarel.Core.Monitoring
 {
     /// <summary>
-    /// Measures the share of time (0..1) a signal was on over a sliding period.
+    /// Measures the share of time (as a percentage, 0..100) a signal was on over a sliding period.
     /// </summary>
     public interface IDutyCycleMonitor
     {
