@@ -290,7 +290,7 @@ namespace Solsarel.Cnc.Interp.Gui
         int renderLayerVersion_;
         public int RenderLayerVersion { get => renderLayerVersion_; private set => this.RaiseAndSetIfChanged(ref renderLayerVersion_, value); }
 
-        Position activeToolPosition_;
+        Position activeToolPosition_ = new Position();
         public Position ActiveToolPosition { get => activeToolPosition_; set => this.RaiseAndSetIfChanged(ref activeToolPosition_, value); }
 
         bool hasXrTiltAxes_;

@@ -546,9 +546,9 @@ namespace Solsarel.Cnc.Cam.PostProcessor
 			Vector3 machPoint = context.MachineTransformation * endPointRaw.Point.Scale(0.03937007874015748);
 			// Get the normalized point, including rotation in the tube triad
 			Vector3 machNormal = context.MachineTransformation * endPointRaw.Normal.GetNormalized();
-			// The angle between the surface normal and the rotary axis, from 0 to pi; the
+			// The angle between the surface normal and the machine up (gravity) vector, from 0 to pi; the
 			// cross-product test below sets its sign.
-			double desiredTheta = Math.Acos(machNormal.Dot(context.MachineRotaryAxis) / (machNormal.Magnitude * context.MachineRotaryAxis.Magnitude));
+			double desiredTheta = Math.Acos(machNormal.Dot(context.MachineUpVector) / (machNormal.Magnitude * context.MachineUpVector.Magnitude));
 			// Check to see if it's actually 0 rather than 2PI, this fuzzy check is for LWTV-Mint due to floating point errors.
 			if (PostConstants.FuzzyEqual(desiredTheta, (2 * Math.PI), 1e-3))
 			{

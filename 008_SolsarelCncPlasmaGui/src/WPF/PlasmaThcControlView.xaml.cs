@@ -6,7 +6,6 @@ using ReactiveUI;
 
 using Solsarel.Cnc.Plasma.Gui.WPF;
 
-using Infrastructure = Solsarel.Core.Infrastructure;
 
 
 namespace Solsarel.Cnc.Plasma.Gui.WPF

@@ -10,7 +10,6 @@ using MahApps.Metro.IconPacks;
 using Solsarel.Core.Gui.Controls.WPF;
 using Solsarel.Cnc.Plasma.Gui.WPF;
 
-using Infrastructure = Solsarel.Core.Infrastructure;
 
 
 // Custom view for Thc Edge Lockout binary control. Highlights the icon

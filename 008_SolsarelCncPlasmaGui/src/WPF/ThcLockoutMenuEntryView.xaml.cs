@@ -8,7 +8,6 @@ using ReactiveUI;
 using Solsarel.Core.Gui.Controls.WPF;
 using Solsarel.Cnc.Plasma.Gui.WPF;
 
-using Infrastructure = Solsarel.Core.Infrastructure;
 
 
 namespace Solsarel.Cnc.Plasma.Gui.WPF

@@ -37,7 +37,7 @@ namespace Solsarel.Tests.Machine
             var scriber = new AttachmentParams(1, "scriber", At(rig, inch, 0, 0, 0), 0.2, 0.1, 0.5, 0.1, 100, 10);
             using var attachments = new AttachmentController(rig.Mm, rig.ToolOffsets, work, null, new[] { scriber });
             using var halController = new AttachmentHalController(rig.Schedulers, attachmentHal, attachments, rig.Position, changer, rig.Parameters, laser);
-            var controllerCopy = rig.Monitor(attachmentHal);
+            var controllerCopy = rig.Twin(attachmentHal);
             rig.C.PowerOn(TaskMode.Manual);
             ControllerConnection.WaitUntil(() => attachments.Enabled, "tool offsets editable");
 
@@ -46,8 +46,7 @@ namespace Solsarel.Tests.Machine
 
             var tool = rig.ToolOffsets.GetIndexedOffset(42).Offset.GetInNewUnits(rig.Mm, rig.Deg).Position;
             Assert.Equal((25.4, 50.8), (tool.X, tool.Y));
-            System.Console.WriteLine("KEYS " + string.Join(",", rig.Parameters.NamedParameters.Keys));
-            Assert.Equal(2540, rig.Parameters.NamedParameters.Lookup("gui-att.att-feed-42").Value.Value, 6);
+            Assert.Equal(2540, rig.Parameters.NamedParameters.Lookup("_hal[att-feed]-42").Value.Value, 6);
 
             var pins = changerHal.Pins.Items;
             pins.Single(p => p.Name == "tool-prep-no").S32 = 42;
@@ -65,7 +64,7 @@ namespace Solsarel.Tests.Machine
             using var rig = new MachineRig(new[] { tiltHal });
             var work = new WorkOffsetController(rig.Parameters.NumberedParameters, rig.Parameters, rig.Mdi, rig.Position, rig.ToolOffsets, 41);
             using var tilt = new TiltHeadController(rig.Mm, tiltHal, rig.ToolOffsets, work, null);
-            var controllerCopy = rig.Monitor(tiltHal);
+            var controllerCopy = rig.Twin(tiltHal);
             rig.C.PowerOn(TaskMode.Manual);
             ControllerConnection.WaitUntil(() => tilt.Enabled, "tool offsets editable");
             var config = new TiltHeadConfig(1, "Tilt Head", 41, -40, 120, 90, At(rig, rig.Mm, 3, 4, 5), At(rig, rig.Mm, 40, -0.5, -180), -75);
@@ -88,7 +87,7 @@ namespace Solsarel.Tests.Machine
             using var rig = new MachineRig(new[] { drillHal });
             using var overrides = new DeviceOutputOverrideController(null);
             using var panel = new DrillControlPanelVm(rig.Schedulers, drillHal, overrides);
-            var controllerCopy = rig.Monitor(drillHal);
+            var controllerCopy = rig.Twin(drillHal);
             Assert.Equal(new[] { "All", "Drill 1", "Drill 2" }, panel.PurgeTargets.Select(t => t.Title));
 
             drillHal.DrillEnable.SetValue(true);

@@ -80,14 +80,15 @@ namespace Solsarel.Tests.Machine
         }
 
         /// <summary>
-        /// The controller's copy of a component, read by a second HAL client whose pins are all
-        /// inputs: what Mint's own client has set on the controller shows up here.
+        /// A second HAL client bound to the same component on the controller, with every pin in
+        /// the given direction: with inputs it reads what Mint's client set on the controller,
+        /// with outputs it sets what the controller's HAL would drive.
         /// </summary>
-        public HalComponent Monitor(HalComponent component)
+        public HalComponent Twin(HalComponent component, HalPinDirection direction = HalPinDirection.In)
         {
             var copy = new HalComponent(component.Name, component.AutoReady,
-                component.Pins.Items.Select(p => new HalPin(p.Name, p.Type, HalPinDirection.In)).ToList());
-            monitors_.Add(new HalRemoteService("hal", true, new[] { copy }, Observable.Never<long>(), C.Poller, C.Instance));
+                component.Pins.Items.Select(p => new HalPin(p.Name, p.Type, direction)).ToList());
+            twins_.Add(new HalRemoteService("hal", true, new[] { copy }, Observable.Never<long>(), C.Poller, C.Instance));
             ControllerConnection.WaitUntil(() => copy.Synced && component.Synced, component.Name + " bound twice");
             return copy;
         }
@@ -96,7 +97,7 @@ namespace Solsarel.Tests.Machine
             () => component.Pins.Items.Single(p => p.Name == pin) is var p
                 && (p.Type == HalValueType.Bit ? (p.Bit ? 1 : 0) : p.Type == HalValueType.S32 ? p.S32 : p.Type == HalValueType.U32 ? p.U32 : p.Float) == value;
 
-        private readonly List<HalRemoteService> monitors_ = new List<HalRemoteService>();
+        private readonly List<HalRemoteService> twins_ = new List<HalRemoteService>();
 
         private static MachineAxisConfig Axis(int index, string letter) =>
             new MachineAxisConfig(index, letter, "Linear", 1, 0.5, -500, 500, true, true, 100, 1000, 0, true,
@@ -106,7 +107,7 @@ namespace Solsarel.Tests.Machine
         public void Dispose()
         {
             Mdi.Dispose();
-            monitors_.ForEach(m => m.Dispose());
+            twins_.ForEach(m => m.Dispose());
             C.Dispose();
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }

@@ -102,7 +102,7 @@ public partial class UniqueEntityEntryView : UniqueEntityEntryViewBase
                         IsReadOnly = att.IsReadOnly,
                         ItemsSource = vm.GetType().GetProperty(att.ItemsSourcePath)
                             .GetValue(vm) as IEnumerable,
-                        DisplayMemberPath = nameof(SelectionVm.Name),
+                        DisplayMemberPath = "Name",
                     });
                 }
                 else if (typeof(INumericTextBox).IsAssignableFrom(prop.PropertyType))

@@ -1,3 +1,4 @@
+using DynamicData;
 using DynamicData.Binding;
 using Solsarel.Core;
 using Solsarel.Tech.Plasma;

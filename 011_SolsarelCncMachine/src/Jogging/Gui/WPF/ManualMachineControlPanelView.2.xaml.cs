@@ -5,10 +5,8 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Solsarel.Core;
-using Solsarel.Core.Availability;
 using Solsarel.Core.Gui.Controls.WPF;
 using Solsarel.Core.Gui.WPF;
-using Solsarel.Core.Gui.WPF.ManualDataInput;
 using ReactiveUI;
 
 namespace Solsarel.Cnc.Machine.Jogging.Gui.WPF;

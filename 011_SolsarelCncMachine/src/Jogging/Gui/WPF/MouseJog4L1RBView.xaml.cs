@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Controls;
-using Solsarel.Cnc.Machine.Jogging.Pure;
 using ReactiveUI;
 
 namespace Solsarel.Cnc.Machine.Jogging.Gui.WPF

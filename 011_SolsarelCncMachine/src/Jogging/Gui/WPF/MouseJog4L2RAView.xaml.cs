@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Solsarel.Cnc.Machine.Jogging.Pure;
 using ReactiveUI;
 
 namespace Solsarel.Cnc.Machine.Jogging.Gui.WPF

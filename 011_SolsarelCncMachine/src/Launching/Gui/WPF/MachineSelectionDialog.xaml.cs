@@ -5,7 +5,6 @@ using System.Windows;
 
 using Solsarel.Cnc.Gui.Machine.WPF;
 using Bellefen.Core;
-using Bellefen.Core.Helpers;
 using ReactiveUI;
 
 namespace Solsarel.Cnc.Machine.Launching.Gui.WPF {

@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Solsarel.Core.Gui.Controls.WPF;
 using ReactiveUI;
+using AxesMask = Solsarel.Cnc.Machine.Pose.AxisPresenceFlags;
 
 namespace Solsarel.Cnc.Machine.Offsets.Work.Gui.WPF;
 

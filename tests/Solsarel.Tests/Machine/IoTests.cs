@@ -1,0 +1,73 @@
+using System.Linq;
+using Bellefen.Core;
+using Solsarel.Cnc.Configuration;
+using Solsarel.Cnc.Machine.Io;
+using Solsarel.Cnc.Machine.Io.Gui;
+using Solsarel.Tests.Bellefen;
+using Xunit;
+
+namespace Solsarel.Tests.Machine
+{
+    /// <summary>
+    /// Output overrides and EtherCAT diagnostics over the controller stand-in's HAL: a second HAL
+    /// client stands for the controller's side of the pins.
+    /// </summary>
+    public class IoTests
+    {
+        [Fact]
+        public void OutputOverride_MenuEntryForcesOnThenReleases()
+        {
+            var channel = new MachineDeviceOutputChannelDescriptor("Pump", null, "Coolant pump", MachineDeviceOutputEmergencyPolicy.Direct, true);
+            var devices = new DeviceOutputHalComponent(new[] { channel });
+            using var rig = new MachineRig(new[] { devices });
+            using var overrides = new DeviceOutputOverrideController(devices);
+            using var menu = new DeviceOutputForceOnOverrideMenu(rig.Schedulers, "Outputs", "Pump", overrides.OverrideChannels, overrides);
+            var entry = (DeviceOutputForceOnOverrideMenuEntry)menu.Groups.Items.Single().GroupEntries.Items.Single();
+            var controllerSide = rig.Twin(devices, HalPinDirection.Out);
+            var controllerCopy = rig.Twin(devices);
+            Assert.False(entry.Enabled);
+
+            controllerSide.Pins.Items.Single(p => p.Name == "pump-override-enabled").Bit = true;
+            ControllerConnection.WaitUntil(() => entry.Enabled, "override allowed by the controller");
+            entry.Checked = true;
+            entry.Execute();
+
+            ControllerConnection.WaitUntil(MachineRig.PinIs(controllerCopy, "pump-override-value", 1), "forced value on the controller");
+            ControllerConnection.WaitUntil(MachineRig.PinIs(controllerCopy, "pump-override-set", 1), "set request on the controller");
+            controllerSide.Pins.Items.Single(p => p.Name == "pump-override-active").Bit = true;
+            controllerSide.Pins.Items.Single(p => p.Name == "pump-out").Bit = true;
+            ControllerConnection.WaitUntil(() => entry.Checked && entry.Tooltip == "Coolant pump is forced on", "shown as forced on");
+
+            entry.Checked = false;
+            entry.Execute();
+            ControllerConnection.WaitUntil(MachineRig.PinIs(controllerCopy, "pump-override-release", 1), "release request on the controller");
+        }
+
+        [Fact]
+        public void EthercatDiagnostics_StatusFollowsTheControllersPins()
+        {
+            var master = new EthercatDiagnosticNode("lcec.0", displayName: "Master 0");
+            var drive = new EthercatDiagnosticNode("lcec.0.1", "lcec.0", displayName: "X drive", position: 1);
+            var diagnostics = new EthercatDiagnosticsHalComponent(new[] { master, drive });
+            using var rig = new MachineRig(new[] { diagnostics });
+            var controllerSide = rig.Twin(diagnostics, HalPinDirection.Out);
+            void Set(string pin, int value)
+            {
+                var p = controllerSide.Pins.Items.Single(x => x.Name == pin);
+                if (p.Type == HalValueType.Bit) p.Bit = value != 0; else if (p.Type == HalValueType.S32) p.S32 = value; else p.U32 = (uint)value;
+            }
+
+            Set("n0.config-ok", 1);
+            Set("n0.all-op", 1);
+            Set("n0.expected-count", 1);
+            Set("n0.actual-count", 1);
+            ControllerConnection.WaitUntil(() => diagnostics.ReadStatus().All(s => s.Ready && s.Status == "Ready"), "bus ready");
+
+            Set("n0.config-error", 3);
+            Set("n0.actual-count", 0);
+            ControllerConnection.WaitUntil(() => diagnostics.ReadStatus()[0].Faulted, "topology fault");
+            Assert.StartsWith("Expected devices: 1; responding: 0.", diagnostics.ReadStatus()[0].Detail);
+            Assert.False(diagnostics.ReadStatus()[1].Ready);
+        }
+    }
+}
