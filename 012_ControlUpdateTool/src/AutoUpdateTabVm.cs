@@ -1,6 +1,5 @@
 using Solsarel.Core.Gui;
 using Solsarel.Core.Gui.Tabs;
-using Solsarel.Core.ObjectGraph;
 
 namespace ControlUpdateTool
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using Solsarel.Cnc.Gui.Machine.Controls;
 using Solsarel.Core.Reactive;
 using ReactiveUI;
 

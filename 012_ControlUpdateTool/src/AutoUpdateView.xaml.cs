@@ -5,7 +5,6 @@ using System.Reactive.Disposables;
 
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using WpfCommon;
 using System.Windows;
 
 namespace ControlUpdateTool

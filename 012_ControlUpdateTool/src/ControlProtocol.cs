@@ -20,6 +20,7 @@ namespace ControlUpdateTool {
         public bool CausesDisconnect { get; }
         public bool Sleep { get; }
         public int SleepMs { get; }
+        public bool Subsystem { get; }
 
         public List<string> Output { get; } = new List<string>();
         public bool Success { get; set; }
@@ -27,7 +28,7 @@ namespace ControlUpdateTool {
 
         public ControlSshCommand(
             string actionMessage, string command,
-            bool sleep = false, int sleepMs = 0, bool causesDisconnect = false, bool stayConnected = true
+            bool sleep = false, int sleepMs = 0, bool causesDisconnect = false, bool stayConnected = true, bool subsystem = false
         ) {
             ActionMessage = actionMessage;
             Command = command;
@@ -35,6 +36,7 @@ namespace ControlUpdateTool {
             StayConnected = stayConnected;
             Sleep = sleep;
             SleepMs = sleepMs;
+            Subsystem = subsystem;
         }
     }
 

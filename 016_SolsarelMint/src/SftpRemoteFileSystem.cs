@@ -1,6 +1,5 @@
 namespace Solsarel.Mint
 {
-    using Core.Files;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;

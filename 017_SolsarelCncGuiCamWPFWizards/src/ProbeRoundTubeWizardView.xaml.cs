@@ -22,7 +22,7 @@ namespace Solsarel.Cnc.Gui.Cam.WPF.Wizards
             // Bindings are created each time the view activates and disposed when it deactivates,
             // so they don't outlive the view; each new binding needs DisposeWith to keep that
             // rule.
-            WhenActivated(disposables =>
+            this.WhenActivated(disposables =>
             {
                 // Title fills both the group box header and the heading text above the image.
                 this.OneWayBind(ViewModel, vm => vm.Title, view => view.grpInputs.Header)

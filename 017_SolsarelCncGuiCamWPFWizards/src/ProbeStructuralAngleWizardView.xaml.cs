@@ -6,10 +6,7 @@ using System.Windows.Controls;
 using Solsarel.Cnc.Cam.Wizards;
 
 using Solsarel.Cnc.Cam.Wizards.Cutting;
-using Solsarel.Cnc.Gui.WPF;
 using Solsarel.Core.Gui;
-using Solsarel.Tech.Plasma.Cam.Wizards;
-using Solsarel.Tech.Plasma.Cam.Wizards.TubeSheet;
 
 using ReactiveUI;
 

@@ -2,7 +2,6 @@ using System.Reactive.Disposables;
 using System.Windows;
 
 using Solsarel.Core.Gui;
-using Solsarel.Cnc.Gui.WPF;
 using Solsarel.Cnc.Cam.Wizards.Cutting;
 
 using ReactiveUI;

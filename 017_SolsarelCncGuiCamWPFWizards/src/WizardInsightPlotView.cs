@@ -80,7 +80,7 @@ namespace Solsarel.Cnc.Gui.Cam.WPF.Wizards
             var pen = new Pen(shapeBrush, 1.5);
             var fill = new SolidColorBrush(Color.FromArgb(18, 128, 128, 128));
 
-            if (plot.Kind == WizardInsightPlotKind.Circle)
+            if (plot.Kind == WizardInsightPlotKind.Round)
             {
                 drawingContext.DrawEllipse(fill, pen, center, radius, radius);
                 return;

@@ -12,6 +12,9 @@ namespace ReactiveUI.Wpf
         {
             if (registerFunction == null) { throw new ArgumentNullException(nameof(registerFunction)); }
 
+            // A process without the WPF framework (tests of plain classes) has nothing to register.
+            if (Type.GetType("System.Windows.DependencyObject, WindowsBase") == null) { return; }
+
             registerFunction(() => new ActivationForViewFetcher(), typeof(IActivationForViewFetcher));
             registerFunction(() => new DependencyObjectObservableForProperty(), typeof(ICreatesObservableForProperty));
             registerFunction(() => new BooleanToVisibilityTypeConverter(), typeof(IBindingTypeConverter));

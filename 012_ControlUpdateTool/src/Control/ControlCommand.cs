@@ -16,7 +16,7 @@ namespace ControlUpdateTool.Control
         /// <summary>
         /// Runs in the background unless the caller passes false.
         /// </summary>
-        public ControlCommand(ControlCommandType commandType, ControlFileDescriptor updatePackageDescriptor, FlashMachineConfig flashMachineConfig, bool executeAsync = true)
+        public ControlCommand(ControlCommandType commandType, ControlFileDescriptor updatePackageDescriptor = null, FlashMachineConfig flashMachineConfig = null, bool executeAsync = true)
         {
             CommandType = commandType;
             UpdatePackageDescriptor = updatePackageDescriptor;

@@ -2,7 +2,6 @@ using System;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using ControlUpdateTool.Pause;
 using ControlUpdateTool.Tint;
 using Solsarel.Core.Command;
 using Solsarel.Core.Gui;

@@ -1,7 +1,6 @@
 using Solsarel.Cnc.Machine.Launching;
 using Solsarel.Core;
 using Solsarel.Core.Command;
-using Solsarel.Core.Command.Absolute;
 using Solsarel.Core.Files;
 using ReactiveUI;
 using System;

@@ -368,8 +368,8 @@ namespace ControlUpdateTool.Tint
                 }
             }
 
-            var backupGains = new TintGainPair(B: gb_b, M: gb_m);
-            var firmwareGains = new TintGainPair(B: gf_b, M: gf_m);
+            var backupGains = new TintGainPair(b: gb_b, m: gb_m);
+            var firmwareGains = new TintGainPair(b: gf_b, m: gf_m);
             return new TintGainDescriptor(firmwareGains, backupGains);
         }
 

@@ -1,7 +1,5 @@
-using Bellefen.Protobuf.Halmodule;
 using Solsarel.Cnc.Configuration;
 using Solsarel.Cnc.Core.Settings;
-using Solsarel.Cnc.Plasma.Thc;
 using Solsarel.Core;
 using System;
 using System.ComponentModel;

@@ -1,7 +1,6 @@
 using Solsarel.Cnc.Core;
 using Solsarel.Cnc.Core.Settings;
 using Solsarel.Core;
-using Solsarel.Mint.Inputs;
 using Solsarel.Mint.Popups;
 using ReactiveUI;
 using System;

@@ -1,5 +1,4 @@
 using Solsarel.Core.Gui.Controls.WPF;
-using Solsarel.Core.Menus.Gui;
 using ReactiveUI;
 using System.Reactive.Disposables;
 

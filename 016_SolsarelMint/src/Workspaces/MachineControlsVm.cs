@@ -3,12 +3,10 @@ using Solsarel.Core.Gui;
 using Solsarel.Core.Gui.Tabs;
 using Solsarel.Core.Reactive;
 using Solsarel.Core.Translation;
-using Solsarel.Cnc.UserNotifications.Gui;
 
 using DynamicData;
 
 using ReactiveUI;
-using Solsarel.Ml;
 
 namespace Solsarel.Mint.Workspaces
 {

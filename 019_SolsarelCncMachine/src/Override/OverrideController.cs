@@ -252,7 +252,7 @@ namespace Solsarel.Cnc.Machine.Override
                     // Like feed, this only runs when the value itself changed.
                     if (command.Enable != SpindleOverrideEnabled)
                     {
-                        commandService_.SendEmcTrajSetFeedOverrideEnabled(command.Enable);
+                        commandService_.SendEmcTrajSetSpindleOverrideEnable(command.Enable);
                     }
                     break;
                 default:

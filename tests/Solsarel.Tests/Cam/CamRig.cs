@@ -38,9 +38,10 @@ namespace Solsarel.Tests.Cam
     /// What the wizards are built on in Mint, joined to the controller stand-in (a machine in
     /// millimetres): parameters, work and probe offsets (probe 1 the ohmic torch, probe 2 the work
     /// probe), the machine's program workspace and auto controller, and the file creation handler
-    /// writing generated programs to a temp folder.
+    /// writing generated programs to a temp folder; its open handler only notes each file, which
+    /// the tests then open with the interpreter.
     /// </summary>
-    internal sealed class CamRig : IDisposable
+    public sealed class CamRig : IDisposable
     {
         private readonly ControllerConnection c_ = new ControllerConnection();
 
@@ -58,7 +59,7 @@ namespace Solsarel.Tests.Cam
                 new Dictionary<int, ProbeMachineDef>
                 {
                     [1] = new ProbeMachineDef(0, 1, 0, 0, ProbeRole.Ohmic),
-                    [2] = new ProbeMachineDef(2, 42, 120, 121, ProbeRole.WorkProbe),
+                    [2] = new ProbeMachineDef(2, 42, 120, 121, ProbeRole.WorkProbe, "wp-actuate"),
                 });
             Workspace = new MachineNcProgramWorkspace(Schedulers, Position,
                 new Rs274InterpFactory(Units, Mm, new Rs274InterpSettings(), new NcParameterInterpSynchronizer(Parameters)),
@@ -98,12 +99,15 @@ namespace Solsarel.Tests.Cam
         public static string SystemNc => Path.Combine(AppContext.BaseDirectory, "systemnc");
 
         /// <summary>
-        /// Activates the wizard, runs its command, and returns the program it generated.
+        /// Activates the wizard (which puts its inputs in the user's units), sets the inputs, runs
+        /// its command, and returns the program it generated.
         /// </summary>
-        public string Generate(IActivatableViewModel vm, Func<ReactiveCommand<Unit, Unit>> command)
+        public string Generate(IActivatableViewModel vm, Func<ReactiveCommand<Unit, Unit>> command, Action setInputs = null)
         {
             vm.Activator.Activate();
+            setInputs?.Invoke();
             int before = Created.Count;
+            Assert.True(((System.Windows.Input.ICommand)command()).CanExecute(null), "the wizard cannot generate");
             command().Execute().Subscribe();
             Assert.Equal(before + 1, Created.Count);
             return Created.Last();
@@ -111,20 +115,21 @@ namespace Solsarel.Tests.Cam
 
         /// <summary>
         /// Opens the program with the interpreter and the system NC files, as the machine's
-        /// workspace would, after the given parameters (the probe cycles' outputs) were set; then
-        /// hands the parameters it left in the wizard scratch block (#4700-#4799) to the
-        /// controller's parameters, as a run on the machine would.
+        /// workspace would, with the controller's parameters and the given probe cycle outputs
+        /// (which the cycles' stand-ins in the interpreter leave alone); then hands those outputs
+        /// and what the run left in the wizard scratch block (#4700-#4799) to the controller's
+        /// parameters, the run counter last.
         /// </summary>
         public NcFile OpenAndCommit(string path, params NcParameter[] cycleOutputs)
         {
             var interp = new Rs274Interp(new[] { SystemNc }, Units, Mm);
-            interp.SetNumberedParameters(cycleOutputs);
+            interp.SetNumberedParameters(Parameters.NumberedParameters.Items.Concat(cycleOutputs).ToList());
             NcInterpCode code = interp.OpenFile(path, null, CancellationToken.None, null);
             Assert.True(code == NcInterpCode.Ok, interp.SavedError);
             NcFile file = interp.FileTable[path];
-            var scratch = file.Blocks.OfType<NcCommandBlock>().Where(b => b.ChangedParameters != null)
+            var scratch = cycleOutputs.Concat(file.Blocks.OfType<NcCommandBlock>().Where(b => b.ChangedParameters != null)
                 .SelectMany(b => b.ChangedParameters)
-                .Where(p => p.Address >= 4700 && p.Address <= 4799)
+                .Where(p => p.Address >= 4700 && p.Address <= 4799))
                 .GroupBy(p => p.Address)
                 .Select(g => new NcParameter(g.Key, g.Last().Value))
                 .OrderBy(p => p.Address == 4799)
@@ -144,8 +149,11 @@ namespace Solsarel.Tests.Cam
 
         public void Dispose()
         {
+            FileHandler.Dispose();
+            Auto.Dispose();
             Workspace.Dispose();
             Probes.Dispose();
+            Position.Dispose();
             c_.Dispose();
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
@@ -157,7 +165,7 @@ namespace Solsarel.Tests.Cam
         }
     }
 
-    internal sealed class Schedulers : ISchedulerProvider
+    public sealed class Schedulers : ISchedulerProvider
     {
         public IScheduler Dispatcher => ImmediateScheduler.Instance;
         public IScheduler Immediate => ImmediateScheduler.Instance;
@@ -167,7 +175,7 @@ namespace Solsarel.Tests.Cam
     /// <summary>
     /// An enabled command handler that records what it is given.
     /// </summary>
-    internal sealed class Handler<T> : ICommandHandler<T>
+    public sealed class Handler<T> : ICommandHandler<T>
     {
         private readonly Action<T> execute_;
 

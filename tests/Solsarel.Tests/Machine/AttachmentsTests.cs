@@ -48,11 +48,11 @@ namespace Solsarel.Tests.Machine
             Assert.Equal((25.4, 50.8), (tool.X, tool.Y));
             Assert.Equal(2540, rig.Parameters.NamedParameters.Lookup("_hal[att-feed]-42").Value.Value, 6);
 
-            var pins = changerHal.Pins.Items;
-            pins.Single(p => p.Name == "tool-prep-no").S32 = 42;
-            pins.Single(p => p.Name == "change-tool").Bit = true;
+            var controllerChanger = rig.Twin(changerHal, "tool-prep-no", "change-tool");
+            MachineRig.Set(controllerChanger, "tool-prep-no", 42);
+            MachineRig.Set(controllerChanger, "change-tool", 1);
 
-            Assert.True(changerHal.ToolChanged.Value);
+            ControllerConnection.WaitUntil(MachineRig.PinIs(controllerChanger, "tool-changed", 1), "the change confirmed without the operator");
             ControllerConnection.WaitUntil(MachineRig.PinIs(controllerCopy, "att-feed", 2540), "the scriber's feed on the controller");
             ControllerConnection.WaitUntil(MachineRig.PinIs(controllerCopy, "att-raph", 12.7), "the scriber's rapid height on the controller");
         }
@@ -77,6 +77,17 @@ namespace Solsarel.Tests.Machine
             ControllerConnection.WaitUntil(MachineRig.PinIs(controllerCopy, "tooly", 0.5), "tool Y negated");
             ControllerConnection.WaitUntil(MachineRig.PinIs(controllerCopy, "toolx", -180), "tool Z as HAL X");
             ControllerConnection.WaitUntil(MachineRig.PinIs(controllerCopy, "joint2-s-off", -40), "joint 2 offset");
+        }
+
+        [Fact]
+        public void PrimaryAttachment_SelectedOnceByMdiWhenTheMachineIsFirstHomed()
+        {
+            using var rig = new MachineRig();
+            var primary = new PrimaryAttachmentHandler(rig.Schedulers, rig.Homing, rig.Mdi, "G21");
+
+            rig.PowerOnHomed(TaskMode.Manual);
+
+            ControllerConnection.WaitUntil(() => rig.C.Status.InterpStatusTopic.Command == "M106 P0", "the primary attachment selected");
         }
 
         [Fact]

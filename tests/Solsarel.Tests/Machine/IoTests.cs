@@ -23,24 +23,23 @@ namespace Solsarel.Tests.Machine
             using var overrides = new DeviceOutputOverrideController(devices);
             using var menu = new DeviceOutputForceOnOverrideMenu(rig.Schedulers, "Outputs", "Pump", overrides.OverrideChannels, overrides);
             var entry = (DeviceOutputForceOnOverrideMenuEntry)menu.Groups.Items.Single().GroupEntries.Items.Single();
-            var controllerSide = rig.Twin(devices, HalPinDirection.Out);
-            var controllerCopy = rig.Twin(devices);
+            var controller = rig.Twin(devices, "pump-override-enabled", "pump-override-active", "pump-out");
             Assert.False(entry.Enabled);
 
-            controllerSide.Pins.Items.Single(p => p.Name == "pump-override-enabled").Bit = true;
+            MachineRig.Set(controller, "pump-override-enabled", 1);
             ControllerConnection.WaitUntil(() => entry.Enabled, "override allowed by the controller");
             entry.Checked = true;
             entry.Execute();
 
-            ControllerConnection.WaitUntil(MachineRig.PinIs(controllerCopy, "pump-override-value", 1), "forced value on the controller");
-            ControllerConnection.WaitUntil(MachineRig.PinIs(controllerCopy, "pump-override-set", 1), "set request on the controller");
-            controllerSide.Pins.Items.Single(p => p.Name == "pump-override-active").Bit = true;
-            controllerSide.Pins.Items.Single(p => p.Name == "pump-out").Bit = true;
+            ControllerConnection.WaitUntil(MachineRig.PinIs(controller, "pump-override-value", 1), "forced value on the controller");
+            ControllerConnection.WaitUntil(MachineRig.PinIs(controller, "pump-override-set", 1), "set request on the controller");
+            MachineRig.Set(controller, "pump-override-active", 1);
+            MachineRig.Set(controller, "pump-out", 1);
             ControllerConnection.WaitUntil(() => entry.Checked && entry.Tooltip == "Coolant pump is forced on", "shown as forced on");
 
             entry.Checked = false;
             entry.Execute();
-            ControllerConnection.WaitUntil(MachineRig.PinIs(controllerCopy, "pump-override-release", 1), "release request on the controller");
+            ControllerConnection.WaitUntil(MachineRig.PinIs(controller, "pump-override-release", 1), "release request on the controller");
         }
 
         [Fact]
@@ -50,12 +49,8 @@ namespace Solsarel.Tests.Machine
             var drive = new EthercatDiagnosticNode("lcec.0.1", "lcec.0", displayName: "X drive", position: 1);
             var diagnostics = new EthercatDiagnosticsHalComponent(new[] { master, drive });
             using var rig = new MachineRig(new[] { diagnostics });
-            var controllerSide = rig.Twin(diagnostics, HalPinDirection.Out);
-            void Set(string pin, int value)
-            {
-                var p = controllerSide.Pins.Items.Single(x => x.Name == pin);
-                if (p.Type == HalValueType.Bit) p.Bit = value != 0; else if (p.Type == HalValueType.S32) p.S32 = value; else p.U32 = (uint)value;
-            }
+            var controller = rig.Twin(diagnostics, diagnostics.Pins.Items.Select(p => p.Name).ToArray());
+            void Set(string pin, int value) => MachineRig.Set(controller, pin, value);
 
             Set("n0.config-ok", 1);
             Set("n0.all-op", 1);

@@ -34,7 +34,7 @@ namespace Solsarel.Tests.Machine
         public MachineRig(IEnumerable<HalComponent> halComponents = null)
         {
             Folder = Directory.CreateTempSubdirectory("machine-rig-").FullName;
-            C = new ControllerConnection(halComponents);
+            C = new ControllerConnection(halComponents, Path.Combine(Folder, "controller"));
             Axes = new[] { "X", "Y", "Z" }.Select((letter, i) => Axis(i, letter)).ToList();
 
             var unitConverter = new BellefenUnitDetailConverter(Units.GetAvailableUnits());
@@ -80,17 +80,32 @@ namespace Solsarel.Tests.Machine
         }
 
         /// <summary>
-        /// A second HAL client bound to the same component on the controller, with every pin in
-        /// the given direction: with inputs it reads what Mint's client set on the controller,
-        /// with outputs it sets what the controller's HAL would drive.
+        /// A second HAL client bound to the same component on the controller. The named pins are
+        /// its outputs, set as the controller's HAL would drive them; the others are inputs that
+        /// read what Mint's client set on the controller.
         /// </summary>
-        public HalComponent Twin(HalComponent component, HalPinDirection direction = HalPinDirection.In)
+        public HalComponent Twin(HalComponent component, params string[] drivenPins)
         {
-            var copy = new HalComponent(component.Name, component.AutoReady,
-                component.Pins.Items.Select(p => new HalPin(p.Name, p.Type, direction)).ToList());
+            var copy = new HalComponent(component.Name, component.AutoReady, component.Pins.Items.Select(p =>
+                new HalPin(p.Name, p.Type, drivenPins.Contains(p.Name) ? HalPinDirection.Out : HalPinDirection.In)).ToList());
             twins_.Add(new HalRemoteService("hal", true, new[] { copy }, Observable.Never<long>(), C.Poller, C.Instance));
             ControllerConnection.WaitUntil(() => copy.Synced && component.Synced, component.Name + " bound twice");
             return copy;
+        }
+
+        /// <summary>
+        /// Sets a pin of any type to the value.
+        /// </summary>
+        public static void Set(HalComponent component, string pin, double value)
+        {
+            var p = component.Pins.Items.Single(x => x.Name == pin);
+            switch (p.Type)
+            {
+                case HalValueType.Bit: p.Bit = value != 0; break;
+                case HalValueType.S32: p.S32 = (int)value; break;
+                case HalValueType.U32: p.U32 = (uint)value; break;
+                default: p.Float = value; break;
+            }
         }
 
         public static Func<bool> PinIs(HalComponent component, string pin, double value) =>

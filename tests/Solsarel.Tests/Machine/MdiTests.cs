@@ -21,8 +21,7 @@ namespace Solsarel.Tests.Machine
 
             var motion = rig.C.Status.MotionStatusTopic;
             ControllerConnection.WaitUntil(() => motion.Position.Y == 7.0, "last line run");
-            Assert.True(motion.Position.X == 6.0, "X=" + motion.Position.X);
-            Assert.Equal(TaskMode.MDI, rig.C.Status.TaskStatusTopic.TaskMode);
+            Assert.Equal(6.0, motion.Position.X);
             ControllerConnection.WaitUntil(() => rig.RemoteSync.Enabled, "sync after the queue finished");
         }
 

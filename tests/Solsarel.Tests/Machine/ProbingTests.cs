@@ -8,6 +8,7 @@ using Solsarel.Cnc.Machine.Io;
 using Solsarel.Cnc.Machine.Offsets.Work;
 using Solsarel.Cnc.Machine.Probing;
 using Solsarel.Cnc.Machine.Probing.Gui;
+using Solsarel.Core.Menus;
 using Solsarel.Core.Translation;
 using Solsarel.Core.Units;
 using Solsarel.Tests.Bellefen;
@@ -58,7 +59,8 @@ namespace Solsarel.Tests.Machine
         {
             var channel = new MachineDeviceOutputChannelDescriptor("wp-actuate", null, "Work probe", MachineDeviceOutputEmergencyPolicy.Direct, true);
             var devices = new DeviceOutputHalComponent(new[] { channel });
-            using var rig = new MachineRig(new[] { devices });
+            var probeHal = new ProbeHalComponent(new[] { new ProbeDescriptor("torch", "Torch"), new ProbeDescriptor("wp", "Work probe") });
+            using var rig = new MachineRig(new HalComponent[] { devices, probeHal });
             using var probes = Controller(rig, new Dictionary<int, ProbeMachineDef>
             {
                 [1] = new ProbeMachineDef(2, 42, 100, 101, ProbeRole.Ohmic),
@@ -66,17 +68,18 @@ namespace Solsarel.Tests.Machine
             });
             var work = new WorkOffsetController(rig.Parameters.NumberedParameters, rig.Parameters, rig.Mdi, rig.Position, rig.ToolOffsets, 41);
             using var overrides = new DeviceOutputOverrideController(devices);
-            overrides.TryGetOverride("wp-actuate", out var binding);
-            using var actuator = new WorkProbeActuatorVm(rig.Schedulers, binding, overrides);
-            using var quick = new QuickProbeVm(rig.Schedulers, probes, work, rig.Mdi, rig.Units, new NoTranslationTranslator(), actuator, false);
+            using var menu = new ProbeControlMenu(rig.Schedulers, probeHal, probes, overrides, work, rig.Mdi, rig.Units,
+                new NoTranslationTranslator(), rig.Axes);
+            var panel = (ProbeControlPanelVm)((MenuContentEntry)menu.Groups.Items.Single().GroupEntries.Items.Single()).Content;
+            var quick = panel.QuickProbe;
+            var actuator = panel.WorkProbeActuator;
             rig.PowerOnHomed(TaskMode.Manual);
             ControllerConnection.WaitUntil(() => rig.Mdi.Enabled, "MDI enabled");
 
             Assert.True(quick.SelectedTarget.IsWorkProbe);
             Assert.Equal("Work probe must be down before probing.", quick.StatusText);
-            devices.Pins.Items.Single(p => p.Name == "wp-actuate-out").Bit = true;
-            Assert.True(actuator.IsDown);
-            Assert.Equal(string.Empty, quick.StatusText);
+            MachineRig.Set(rig.Twin(devices, "wp-actuate-out"), "wp-actuate-out", 1);
+            ControllerConnection.WaitUntil(() => actuator.IsDown && quick.StatusText == string.Empty, "the work probe down");
 
             quick.SelectedTarget = quick.ProbeTargets.Single(t => !t.IsWorkProbe);
             quick.ProbeCommand.Execute().Subscribe();

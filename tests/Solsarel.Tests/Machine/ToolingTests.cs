@@ -84,22 +84,23 @@ namespace Solsarel.Tests.Machine
             var dialogs = new DialogRecorder();
             using var manual = new ManualToolChangeController(rig.Schedulers, new NoTranslationTranslator(), rig.Units,
                 dialogs, changer, rig.ToolOffsets, 1, 40);
-            HalPin Pin(string name) => hal.Pins.Items.Single(p => p.Name == name);
+            var controller = rig.Twin(hal, "tool-prep-no", "change-tool");
 
             // The controller asks for tool 41 (an attachment): out of the manual range.
-            Pin("tool-prep-no").S32 = 41;
-            Pin("change-tool").Bit = true;
+            MachineRig.Set(controller, "tool-prep-no", 41);
+            MachineRig.Set(controller, "change-tool", 1);
+            ControllerConnection.WaitUntil(() => changer.NewToolNumber == 41 && hal.ChangeTool.Value, "tool 41 requested");
             Assert.Empty(dialogs.Shown);
             Assert.False(hal.ToolChanged.Value);
-            Pin("change-tool").Bit = false;
+            MachineRig.Set(controller, "change-tool", 0);
 
-            Pin("tool-prep-no").S32 = 5;
-            Pin("change-tool").Bit = true;
+            MachineRig.Set(controller, "tool-prep-no", 5);
+            MachineRig.Set(controller, "change-tool", 1);
 
+            ControllerConnection.WaitUntil(MachineRig.PinIs(controller, "tool-changed", 1), "the change confirmed on the controller");
             Assert.Equal(5, ((ManualToolChangeVm)dialogs.Shown.Single().ViewModel).ToolChangeNumber);
-            Assert.True(hal.ToolChanged.Value);
-            Pin("change-tool").Bit = false;
-            Assert.False(hal.ToolChanged.Value);
+            MachineRig.Set(controller, "change-tool", 0);
+            ControllerConnection.WaitUntil(MachineRig.PinIs(controller, "tool-changed", 0), "the confirmation reset");
         }
 
         private sealed class DialogRecorder : IDialogService

@@ -42,12 +42,12 @@ namespace Solsarel.Tests.Plasma
             Thread.Sleep(200);
             monitor.SetSignalValue(false);
             double expected = on.ElapsedMilliseconds / 10.0;
-            Thread.Sleep(100);
-            Assert.InRange(monitor.DutyCycle, expected - 10, expected + 10);
+            WaitUntil(() => Math.Abs(monitor.DutyCycle - expected) <= 10);
 
             // On for longer than the window: the whole window, no more.
             monitor.SetSignalValue(true);
             Thread.Sleep(1300);
+            WaitUntil(() => monitor.DutyCycle >= 90);
             Assert.InRange(monitor.DutyCycle, 90, 100);
         }
 

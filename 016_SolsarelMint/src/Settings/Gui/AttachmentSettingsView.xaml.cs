@@ -1,6 +1,5 @@
 using ReactiveUI;
 using Solsarel.Cnc.Machine.Probing.Gui;
-using Solsarel.Cnc.Plasma.Height.Gui;
 using Solsarel.Core.Gui;
 using System.Reactive.Disposables;
 using System.Windows.Controls;

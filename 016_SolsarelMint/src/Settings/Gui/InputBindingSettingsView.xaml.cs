@@ -1,6 +1,4 @@
-using Solsarel.Cnc.Machine.Jogging.ControlSource.WPF;
 using Solsarel.Cnc.Machine.Jogging.Gui;
-using Solsarel.Core.Gui.ControlSource.WPF;
 using ReactiveUI;
 using System.Reactive.Disposables;
 using System.Windows;

@@ -10,7 +10,6 @@ using Solsarel.Core;
 using Solsarel.Core.Reactive;
 using Solsarel.Core.Translation;
 using Solsarel.Core.Command;
-using Solsarel.Core.Processes;
 using Solsarel.Core.Gui;
 using Solsarel.Core.Units;
 

@@ -10,14 +10,11 @@ using DynamicData;
 using DynamicData.Binding;
 
 using Solsarel.Core;
-using Solsarel.Core.Log;
 using Solsarel.Core.Reactive;
 using Solsarel.Core.Translation;
 using Solsarel.Core.Command;
-using Solsarel.Core.Processes;
 using Solsarel.Core.Gui;
 using Solsarel.Core.Units;
-using Solsarel.Core.Windows;
 
 using Solsarel.Cnc.Machine;
 using Solsarel.Cnc.Machine.Lifter;

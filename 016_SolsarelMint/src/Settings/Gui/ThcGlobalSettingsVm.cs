@@ -1,15 +1,11 @@
-using Solsarel.Cnc.Gui.Plasma.WPF;
 using Solsarel.Cnc.Plasma;
 using Solsarel.Core.Gui;
 using ReactiveUI;
 using System;
 using System.Reactive.Disposables;
 using System.Reactive.Subjects;
-using Solsarel.Cnc.Configuration.Settings;
 using Solsarel.Cnc.Machine.Jogging;
-using Solsarel.Cnc.Machine.Jogging.ControlSource.WPF;
 using Solsarel.Cnc.Machine.Jogging.Gui;
-using Solsarel.Core.Gui.ControlSource.WPF;
 
 namespace Solsarel.Mint.Settings.Gui
 {

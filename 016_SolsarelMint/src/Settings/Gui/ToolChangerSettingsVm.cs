@@ -8,7 +8,6 @@ using DynamicData;
 using Solsarel.Core;
 using Solsarel.Core.Reactive;
 using Solsarel.Core.Command;
-using Solsarel.Core.Processes;
 using Solsarel.Core.Gui;
 using Solsarel.Core.Units;
 

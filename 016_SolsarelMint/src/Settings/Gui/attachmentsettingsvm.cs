@@ -8,7 +8,6 @@ using System.Reactive.Disposables;
 using Solsarel.Core;
 using Solsarel.Core.Command;
 using Solsarel.Core.Gui;
-using Solsarel.Core.Info;
 using Solsarel.Core.Units;
 using Solsarel.Cnc;
 using Solsarel.Cnc.Machine.Attachments;

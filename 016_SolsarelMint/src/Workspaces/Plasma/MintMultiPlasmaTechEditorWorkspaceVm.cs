@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Solsarel.Core.Command;
-using Solsarel.Core.Events;
 using Solsarel.Core.Files;
 using Solsarel.Core.Gui;
 using Solsarel.Core.Gui.Controls;

@@ -4,7 +4,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using Solsarel.Cnc.Interp.Gui;
 using Solsarel.Core.Command;
-using Solsarel.Core.Events;
 using Solsarel.Core.Gui;
 using Solsarel.Core.Menus;
 using Solsarel.Core.Reactive;

@@ -1,4 +1,3 @@
-using Solsarel.Cnc.Machine.Status.Gui;
 using Solsarel.Core.Gui;
 using ReactiveUI;
 using System.Reactive.Disposables;

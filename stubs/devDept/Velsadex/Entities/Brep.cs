@@ -15,12 +15,12 @@ namespace devDept.Velsadex.Entities
         }
 
         /// <summary>
-        /// Cuts the solid by a plane, keeping the part on the normal's side when keepPositiveSide is
-        /// set and the part behind the plane otherwise.
+        /// Cuts the solid by a plane, keeping the part on the normal's side, or the part behind the
+        /// plane when flipped.
         /// </summary>
-        public void CutBy(Plane plane, bool keepPositiveSide)
+        public void CutBy(Plane plane, bool flip)
         {
-            if (Faces.CutBy(plane, keepPositiveSide))
+            if (Faces.CutBy(plane, !flip))
                 RegenMode = regenType.RegenAndCompile;
         }
 

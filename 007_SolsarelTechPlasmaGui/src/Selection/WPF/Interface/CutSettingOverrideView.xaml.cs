@@ -17,6 +17,10 @@ namespace Solsarel.Tech.Plasma.Gui.Selection.WPF.Interface
         public CutSettingOverrideView()
         {
             InitializeComponent();
+
+            // No bindings here, but activating the view activates its view model, which loads the
+            // inputs from the selection and keeps CanApplyOverride current.
+            this.WhenActivated(disposables => { });
         }
 
         /// <summary>

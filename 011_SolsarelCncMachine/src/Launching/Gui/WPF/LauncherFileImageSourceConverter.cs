@@ -61,7 +61,7 @@ namespace Solsarel.Cnc.Machine.Launching.Gui.WPF {
                 }
             }
 
-            return new BitmapImage( new Uri("/Solsarel.Cnc.Gui.Launching;component/Images/jd2oslogo.png", UriKind.Relative));
+            return new BitmapImage( new Uri("/Solsarel.Cnc.Gui.Machine.WPF;component/Images/jd2oslogo.png", UriKind.Relative));
 
         }
 

@@ -42,7 +42,7 @@ namespace Solsarel.Cnc.Machine.Launching.Gui.WPF {
         /// </summary>
         public MachineStartingDialog(MachineStartingVm machineStartingVm) {
             ViewModel = machineStartingVm;
-            launcherImage_ = new BitmapImage(new Uri("/Solsarel.Cnc.Machine.Launching.Gui.WPF;component/Images/jd2oslogo.png", UriKind.Relative));
+            launcherImage_ = new BitmapImage(new Uri("/Solsarel.Cnc.Gui.Machine.WPF;component/Images/jd2oslogo.png", UriKind.Relative));
 
             InitializeComponent();
 
