@@ -1,5 +1,6 @@
 namespace Solsarel.Mint
 {
+    using Core.Files;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;

@@ -22,6 +22,7 @@ using ReactiveUI;
 using Splat;
 using System.Globalization;
 using System.Reflection;
+using System.Windows;
 
 namespace TechEditor.Startup
 {

@@ -14,6 +14,7 @@ using Solsarel.Cnc.Machine;
 using System.Reactive.Subjects;
 using Solsarel.Cnc.Machine.Mdi;
 using Solsarel.Cnc.Machine.Mdi.Gui;
+using Solsarel.Cnc.Workspaces;
 
 namespace Solsarel.Mint.Workspaces.Mdi {
     /// <summary>
