@@ -172,7 +172,7 @@ namespace ControlUpdateTool
 
                     AutoUpdateText = Translator.Translate($"1) Updating controller firmware ({retryCount})...");
                     ShowPowerWarning = true;
-                    controlUpdater_.Execute(new ControlCommand(ControlCommandType.InstallDebPkgs, SelectedFirmwareVersion));
+                    controlUpdater_.Execute(new ControlCommand(ControlCommandType.InstallDebPkgs, SelectedFirmwareVersion, null, false));
                     ShowPowerWarning = false;
                     retryCount++;
                 } while (ControlVersion?.ControlFirmwareConfig == null || !ControlVersion.ControlFirmwareConfig.VersionsEqual(selectedFirmwareVersion_.ControlFirmwareConfig));

@@ -143,7 +143,7 @@ namespace ControlUpdateTool
 
             // Query the controller version first so the auto tab and the autofw match have current
             // data.
-            controlUpdater.Execute(new ControlCommand(ControlCommandType.QueryVersion));
+            controlUpdater.Execute(new ControlCommand(ControlCommandType.QueryVersion, null, null, false));
 
             if (args != null)
             {

@@ -110,8 +110,8 @@ namespace ControlUpdateTool {
                     var asyncResult = cmd.BeginExecute();
                     using (var reader = new StreamReader(cmd.OutputStream, Encoding.UTF8, true, 1024, true)) {
                         // The loop reads output while the command runs so that log lines show up
-                        // live. Empty lines are dropped, both from the log and from
-                        // command.Output.
+                        // live, then what is still buffered when it ends. Empty lines are dropped,
+                        // both from the log and from command.Output.
                         do {
                             var outputLine = reader.ReadLine();
                             if (!string.IsNullOrEmpty(outputLine)) {
@@ -119,7 +119,7 @@ namespace ControlUpdateTool {
                                 command.Output.Add(outputLine);
                             }
                         }
-                        while (!asyncResult.IsCompleted && client_.IsConnected);
+                        while ((!asyncResult.IsCompleted || !reader.EndOfStream) && client_.IsConnected);
                     }
 
                     {

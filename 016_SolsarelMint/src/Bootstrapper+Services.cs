@@ -9,6 +9,7 @@ using System.Linq;
 using System.Windows;
 
 using Path = System.IO.Path;
+using Position = Solsarel.Core.Numeric.Position;
 using System.Windows.Media.Media3D;
 using System.Windows.Input;
 
@@ -143,7 +144,7 @@ namespace Solsarel.Mint {
                 // Only the message channel is passed false. Status, command and HAL are passed
                 // true.
                 MachineHealthProvider machineHealthProvider = new(
-                    abortCauseCoordinator,
+                    causeComp,
                     abortCauseLatchConfig,
                     (reserved as EmergencyHalComponent)?.HeadBreakaway,
                     new MachineCommunicationHealthSource[] {
@@ -194,7 +195,7 @@ namespace Solsarel.Mint {
             // The lifter exists only when the machine config declares one and lifter settings
             // load. Without both, homingPrechecker stays null and homing runs with no lifter
             // check.
-            if (machineConfig.RawConfig.Components.FirstOrDefault(c => c is MachineLifterConfig) != null) {
+            if (machineConfig.RawConfig.Components.FirstOrDefault(c => c is MachinePositionDependentOutputsConfig) != null) {
                 var lifterSettings = rootScope_.ApplicationSettings.GetSettingsObject(typeof(LifterSettings), null) as LifterSettings;
                 if (lifterSettings != null) {
                     LifterController lifterController = new(
@@ -419,7 +420,7 @@ namespace Solsarel.Mint {
             // silently.
             var gpioProbes = machineConfig.RawConfig.Components
                 .OfType<MachineProbeConfig>()
-                .SelectMany(probe => probe.OfType<MachineGpioProbeConfig>())
+                .SelectMany(probe => probe.Probes.OfType<MachineGpioProbeConfig>())
                 .Where(probe => probe.ProbeIndex >= 0 && probe.ProbeIndex < 9)
                 .ToList();
             var attachmentConfigs = machineConfig.RawConfig.Components.OfType<MachineAttachmentConfig>().ToList();
@@ -434,7 +435,7 @@ namespace Solsarel.Mint {
                 int toolNumber = -1;
                 if (!string.IsNullOrEmpty(gpioProbe.HalName))
                 {
-                    var attachment = attachmentConfigs.FirstOrDefault(a => a.HalName == gpioProbe.HalName);
+                    var attachment = attachmentConfigs.FirstOrDefault(a => a.Probes.Any(r => r.Key.Value == gpioProbe.HalName));
                     if (attachment != null)
                     {
                         attachmentIndex = attachment.Index!.Value;
@@ -571,7 +572,7 @@ namespace Solsarel.Mint {
                 // A capture failure is only logged. The handler states that the NC program is left
                 // as it was.
                 tpShadowCaptureController.Failed += (_, args) => {
-                    Log.AddError(
+                    Log.Error(
                         $"Auto stopped because trajectory shadow capture failed: {args.RemotePath}. " +
                         $"{args.Reason}. The NC program was not changed.");
                 };
@@ -629,22 +630,19 @@ namespace Solsarel.Mint {
             // primary attachment gets no enable stream. The secondary attachment follows the laser
             // enable, or stays disabled when there is no laser component.
             MachineKeyCommandRegistry keyCommandRegistry = MachineKeyCommandRegistry.CreateDefaultCatalog(
-                onFuncServiceHold: autocont.Pause,
-                onFuncServiceLoose: () => autocont.Resume(),
-                onFuncServiceLatched: () => autocont.Pause(),
-                onFuncServiceCanceled: autocont.Stop,
-                onEscape: autocont.Stop,
-                onFuncComponentHeadLive: autocont.PreRun,
-                onFuncComponentHeadReset: autocont.RevertControl,
-                onFuncCompHResetEnabled: autocont.RunEnabledObs,
-                onFuncCompHLiveEnabled: autocont.StepEnabled,
-                onFuncServiceEnabled: autocont.PauseEnabled,
-                onEscapeEnabled: autocont.StopEnabledObs,
-                onFuncResetEnabled: autocont.RevertControlEnabled,
-                primaryAttachmentEnabled: null,
-                secondaryAttachmentEnabled: keyboardLaserComp?.LaserEnable?.EnabledObs ?? Observable.Return(false),
+                autoRun: () => autocont.SendRun(0),
+                autoStep: autocont.SendStep,
+                autoPause: autocont.SendPause,
+                autoStop: autocont.SendStop,
+                autoReloadMain: autocont.RevertControlToMain,
+                autoRunEnabledObs: autocont.RunEnabledObs,
+                autoStepEnabledObs: autocont.StepEnabled,
+                autoPauseEnabledObs: autocont.PauseEnabled,
+                autoStopEnabledObs: autocont.StopEnabledObs,
+                autoReloadMainEnabledObs: autocont.RevertControlEnabled,
+                laserToggleEnabledObs: keyboardLaserComp?.LaserEnable?.EnabledObs ?? Observable.Return(false),
                 jogIncrementController: jogKeyboardController,
-                workOffsetController: workOffsetKeyboardController);
+                workOffsetKeyboardController: workOffsetKeyboardController);
 
             localServices.RegisterScopeObject(typeof(IMachineKeyCommandRegistry), keyCommandRegistry);
             localServices.RegisterScopeObject(typeof(MachineKeyCommandRegistry), keyCommandRegistry);

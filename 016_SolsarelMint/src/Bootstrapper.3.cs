@@ -46,6 +46,7 @@ using Solsarel.Cnc.Plasma.Gui.Selection.WPF.Interface;
 using Solsarel.Cnc.Plasma.Gui.WPF;
 using Solsarel.Core.Gui;
 using Solsarel.Core.Gui.Controls.WPF;
+using Solsarel.Core.Gui.Toolbar.WPF;
 using Solsarel.Core.Tasks.Gui;
 using Solsarel.Mint.Popups;
 using Solsarel.Mint.Popups.Gui;

@@ -444,11 +444,23 @@ public partial class Bootstrapper
         var settings = new ServiceDiscoverySettings(IPAddress.Parse(subnet), IPAddress.Parse("255.255.255.0"),
             IPAddress.Parse(remoteAddress), "_machinekit._tcp.local.");
         rootScope_.RemoteServiceScope = new RemoteServiceScope(settings);
+        MapMachineDirectories(rootScope_.RemoteServiceScope);
         rootScope_.RemoteServiceScope.StartEarlyServices();
         var instance =
-            await GetRemoteInstance(handler, rootScope_.RemoteServiceScope.ServiceDiscoveryManager.BroadcastServices,
-                remoteUuid);
+            await FindRemoteInstance(remoteUuid, handler, rootScope_.RemoteServiceScope.ServiceDiscoveryManager.BroadcastServices);
         rootScope_.RemoteServiceScope.RegisterLateServices(halComps, instance);
+    }
+
+    /// <summary>
+    /// The NC directory is mirrored both ways, and the EtherCAT configuration generated beside the
+    /// machine files is the one the controller's master is given.
+    /// </summary>
+    private void MapMachineDirectories(RemoteServiceScope scope)
+    {
+        var config = rootScope_.MachineConfigScope;
+        scope.DirMapIrp.Add(new RemoteDirectoryMap(
+            new RemoteDirectoryConfigMap(RemoteDirectoryMap.NcFilesType, config.LocalNcDirectory, config.RemoteNcDirectory), true, true));
+        scope.MksConfigFileObservable = new System.IO.FileInfo(config.LocalConfigDirectory + "machine-ec.xml");
     }
 
     /// <summary>
@@ -473,7 +485,7 @@ public partial class Bootstrapper
                 // clears found again.
                 if (change.Reason == DynamicData.ChangeReason.Add && !found)
                 {
-                    instance.Uuid = change.Current.DocAsUuid;
+                    instance.Uuid = change.Current.HostUuid;
                     found = true;
                 }
                 else if (change.Reason == DynamicData.ChangeReason.Remove)
@@ -501,7 +513,7 @@ public partial class Bootstrapper
         // The task is registered with a count of 2. Each abort path below ends it with -1 and
         // false, which marks it failed instead of complete.
         handler.Execute(new TaskCommand(this, taskName, 2));
-        scope.RemoteCommand.AttachDebugLogging("remote services");
+        scope.CommandService.AttachDebugLogging("remote services");
         //start nc config filewatcher so people can edit nc file while running
         var ncDirSync = scope.DirMapIrp.FirstOrDefault(d => d.ConfigMap.FileType == "task-nc-files");
         // The watcher runs only for a two-way nc-files mapping. With a one-way mapping, local
@@ -509,14 +521,14 @@ public partial class Bootstrapper
         if (ncDirSync != null && ncDirSync.LocalToRemote && ncDirSync.RemoteToLocal)
         {
             //for times when people edit the files externally
-            scope.NcFilesWatcherScope = new RemoteNcWatcherScope();
+            scope.NcFilesWatcherScope = new RemoteNcWatcherScope(ncDirSync, rootScope_.LocalServiceScope.GetScopeObject<ICommandHandler<SyncRemoteCommand>>());
             await handler.AddTask(scope.NcFilesWatcherScope.StartAsync(), taskName);
         }
 
         handler.Execute(new TaskCommandProgress(this, taskName, "Syncing files..."));
         //make sure most recent configs are in local dir before file services are started.
         var postsyncResult = await SyncRemoteCommandRunner.ExecuteAsync(
-            scope.GetScopeObject<ICommandHandler<SyncRemoteCommand>>(),
+            rootScope_.LocalServiceScope.GetScopeObject<ICommandHandler<SyncRemoteCommand>>(),
             SyncRemoteDirection.Pull,
             timeout: TimeSpan.Zero);
         if (!postsyncResult.Succeeded)
@@ -567,10 +579,10 @@ public partial class Bootstrapper
         }
 
         handler.Execute(new TaskCommandProgress(this, taskName, "Starting remote services..."));
-        scope.RemoteServices.AttachHalComponentDebugLogging("remote services");
+        scope.HalService.AttachHalComponentDebugLogging("remote services");
         // Announcing last lets the remote create its 'local-master' EtherCAT master only after the
         // upload, listing and match have all succeeded.
-        BellefenDependencyResolver.AnnounceRemoteEthercatConfig(scope.RemoteCommand, localFileItem);
+        BellefenDependencyResolver.AnnounceRemoteEthercatConfig(scope.CommandService, localFileItem);
         handler.Execute(new TaskCommand(this, taskName));
     }
 

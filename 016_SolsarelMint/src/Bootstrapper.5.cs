@@ -137,9 +137,9 @@ namespace Solsarel.Mint
             // Defaults are used only when neither hardware nor legacy settings gave a probe.
             if (probes.Count == 0)
             {
-                probes[1] = CreateDefaultProbeConfig(1, "Electrical Probe", machineLinearUnits, machineAngularUnits, ProbeRole.Center);
-                probes[2] = CreateDefaultProbeConfig(2, "Floating Probe", machineLinearUnits, machineAngularUnits, ProbeRole.Back);
-                probes[3] = CreateDefaultProbeConfig(3, "Work Probe", machineLinearUnits, machineAngularUnits, ProbeRole.Front);
+                probes[1] = CreateDefaultProbeConfig(1, "Electrical Probe", machineLinearUnits, machineAngularUnits, ProbeRole.Ohmic);
+                probes[2] = CreateDefaultProbeConfig(2, "Floating Probe", machineLinearUnits, machineAngularUnits, ProbeRole.FloatingHead);
+                probes[3] = CreateDefaultProbeConfig(3, "Work Probe", machineLinearUnits, machineAngularUnits, ProbeRole.WorkProbe);
             }
 
             // The result is sorted by index, whatever order the hardware and legacy entries
@@ -160,7 +160,7 @@ namespace Solsarel.Mint
             var offset = new Position();
             // Only the Back role gets a non-zero default Z offset; all other roles start with a
             // zero offset.
-            if (role == ProbeRole.Back)
+            if (role == ProbeRole.FloatingHead)
                 offset.Z = 0.075;
 
             return new Solsarel.Cnc.Machine.Probing.ProbeConfig(

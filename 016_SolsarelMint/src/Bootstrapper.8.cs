@@ -23,7 +23,7 @@ public partial class Bootstrapper
         var rs = await descriptors
             .Connect()
             .Filter(svc => svc.Type.ToUpperInvariant() == "LAUNCHER")
-            .AsObservableCache(includeUpdates: true)
+            .AsObservableCache()
             .Connect()
             .Filter(x => uuid.CompareLowerNoWhitespace(x.HostUuid))
             .FirstAsync();

@@ -47,6 +47,7 @@ using Solsarel.Mint.Diagnostics;
 
 using Renci.SshNet;
 using Newtonsoft.Json;
+using Path = System.IO.Path;
 
 
 namespace Solsarel.Mint
@@ -325,7 +326,6 @@ namespace Solsarel.Mint
             // The remote service scope is keyed by the flash config UUID and uses the subnet and
             // host from the connection settings.
             await CreateRemoteServiceScope (startupWatcher, machHalComponents, subnet, hostnamestr, rootScope_.MachineConfigScope.FlashConfig.Uuid);
-            await StartRemoteServices (startupWatcher, rootScope_.RemoteServiceScope);
 
             // Services
             var sectionName = "Local Services";
@@ -333,6 +333,7 @@ namespace Solsarel.Mint
             // created.
             startupWatcher.Execute (new TaskCommand (this, sectionName, "Initializing local services"));
             CreateLocalServices();
+            await StartRemoteServices (startupWatcher, rootScope_.RemoteServiceScope);
             if (configHasPlasma)
             {
                 // This is plain string concatenation, so PerMachineRootPath must end with a
@@ -495,15 +496,16 @@ namespace Solsarel.Mint
             var remoteServices = DirectBellefenServiceDescriptors.Create (
                 shimDebugOptions_);
             rootScope_.RemoteServiceScope = new RemoteServiceScope (remoteServices);
+            MapMachineDirectories (rootScope_.RemoteServiceScope);
             rootScope_.RemoteServiceScope.StartEarlyServices ();
             var mts = rootScope_.RemoteServiceScope.CreateDirectInstance (
                 shimDebugOptions_.Hostname,
                 shimDebugOptions_.Host,
                 shimDebugOptions_.Uuid);
             rootScope_.RemoteServiceScope.RegisterLateServices (machHalComponents, mts);
-            await StartRemoteServices (startupWatcher, rootScope_.RemoteServiceScope);
 
             CreateLocalServices ();
+            await StartRemoteServices (startupWatcher, rootScope_.RemoteServiceScope);
             if (configHasPlasma)
             {
                 PLASMA_WORK_DIR = rootScope_.ApplicationSettings.PerMachineRootPath + rootScope_.MachineConfigScope.SettingsScopeName + "/plasma/";

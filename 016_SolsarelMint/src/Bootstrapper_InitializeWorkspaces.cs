@@ -283,7 +283,7 @@ namespace Solsarel.Mint
 
             // The four surface wizards need a probe with the Surface role. The outputs of
             // TryGetProbeByRole are discarded; only whether the probe exists matters.
-            if (probeOffsetController.TryGetProbeByRole(ProbeRole.Surface, out _, out _))
+            if (probeOffsetController.TryGetProbeByRole(ProbeRole.WorkProbe, out _, out _))
             {
                 var calibrationGaugeSettings = rootScope_.ApplicationSettings.GetSettingsObject(
                     typeof(CalibrationGaugeSettings), null) as CalibrationGaugeSettings;
@@ -326,8 +326,8 @@ namespace Solsarel.Mint
 
             // Axis center and alignment are offered with either a horizontal alignment probe or a
             // surface probe. A surface probe therefore enables both this block and the one above.
-            if (probeOffsetController.TryGetProbeByRole(ProbeRole.AlignxHorizontal, out _, out _) ||
-                probeOffsetController.TryGetProbeByRole(ProbeRole.Surface, out _, out _))
+            if (probeOffsetController.TryGetProbeByRole(ProbeRole.Ohmic, out _, out _) ||
+                probeOffsetController.TryGetProbeByRole(ProbeRole.WorkProbe, out _, out _))
             {
                 var probeVm = new ProbeAxisCenterWizardVm(rootScope_.SchedulerProvider, rootScope_.Translator,
                     rootScope_.UnitProvider, createFileHandler,

@@ -42,9 +42,9 @@ internal class DebugAutoRestartController : IDisposable
 
 				// PreviousState limits restarts to runs that ended by cancel or abort, so a normal
 				// finish never loops.
-				if (autoController_.ProgramRunState.PreviousState == AutoControlRunState.Cancelled ||
-					autoController.ProgramRunState.PreviousState == AutoControlRunState.Aborting ||
-					autoController.ProgramRunState.PreviousState == AutoControlRunState.Aborted)
+				if (autoController_.ProgramRunState.PreviousState == AutoControlRunState.Stopped ||
+					autoController.ProgramRunState.PreviousState == AutoControlRunState.Stopping ||
+					autoController.ProgramRunState.PreviousState == AutoControlRunState.Stopped)
 				{
 					if (autoController_.ProgramRunState.CurrentState == AutoControlRunState.Idle)
 					{
@@ -52,7 +52,7 @@ internal class DebugAutoRestartController : IDisposable
 						// run-state change while running is still blocked.
 						if (autoController_.RunEnabled)
 						{
-							autoController_.SendRun();
+							autoController_.SendRun(0);
 						}
 					}
 				}

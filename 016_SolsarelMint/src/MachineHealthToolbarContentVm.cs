@@ -44,7 +44,7 @@ public sealed class MachineHealthToolbarContentVm : VmBase
 		// With no issues, any state other than Ok shows a generic fault text. Otherwise each issue
 		// title appears on its own line.
 		Details = snapshot.ActiveIssues.Count == 0
-			? snapshot.OverallState == MachineHealthState.Ok
+			? snapshot.OverallState == MachineHealthState.Ready
 				? "No active hardware conditions"
 				: "Machine health fault"
 			: string.Join(Environment.NewLine, snapshot.ActiveIssues.Select(issue => issue.Title));

@@ -84,7 +84,7 @@ public sealed class MachineHealthToolbarMenu
 		State = snapshot.OverallState;
 		switch (snapshot.OverallState)
 		{
-			case MachineHealthState.Ok:
+			case MachineHealthState.Ready:
 				Title = "Ready";
 				Tooltip = "Machine ready";
 				break;

@@ -45,7 +45,7 @@ namespace Solsarel.Mint {
 		/// </summary>
 		private void ApplyState(MachineHealthState state) {
 			lampFault.Fill = state == MachineHealthState.Fault ? FaultBrush : InactiveBrush;
-			lampWarning.Fill = state == MachineHealthState.Warning ? WarningBrush : InactiveBrush;
+			lampWarning.Fill = state == MachineHealthState.Warn ? WarningBrush : InactiveBrush;
 			lampReady.Fill = state == MachineHealthState.Ready ? ReadyBrush : InactiveBrush;
 		}
 	}

@@ -66,16 +66,16 @@ namespace Solsarel.Mint {
 					// Any disposition not listed maps to Unknown instead of throwing.
 					switch (result.Disposition) {
 						case ShadowCaptureDisposition.Completed:
-							disposition = TpShadowCaptureDisposition.Completed;
+							disposition = TpShadowCaptureDisposition.Complete;
 							break;
 						case ShadowCaptureDisposition.Truncated:
-							disposition = TpShadowCaptureDisposition.Truncated;
+							disposition = TpShadowCaptureDisposition.ValidPartial;
 							break;
 						case ShadowCaptureDisposition.Failed:
-							disposition = TpShadowCaptureDisposition.Failed;
+							disposition = TpShadowCaptureDisposition.FailedDiagnostic;
 							break;
 						default:
-							disposition = TpShadowCaptureDisposition.Unknown;
+							disposition = TpShadowCaptureDisposition.SourceUnusable;
 							break;
 					}
 

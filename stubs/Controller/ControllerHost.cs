@@ -96,10 +96,13 @@ namespace Solsarel.Stubs.Controller
             LauncherPort = Bind(launcher_, options_.LauncherPort);
             launcher_.ReceiveReady += (s, e) => Subscription(e.Socket, LauncherSubscribed, null);
 
+            // Manual: a subscriber gets nothing on a component's topic until its subscription is
+            // taken here, right before the component's full update is sent, so no incremental
+            // update can reach it ahead of the full one.
             halComponent_ = new XPublisherSocket();
-            halComponent_.Options.XPubVerbose = true;
+            halComponent_.Options.ManualPublisher = true;
             HalComponentPort = Bind(halComponent_, options_.HalComponentPort);
-            halComponent_.ReceiveReady += (s, e) => Subscription(e.Socket, HalSubscribed, halSubscribed_);
+            halComponent_.ReceiveReady += (s, e) => Subscription(e.Socket, HalSubscribed, halSubscribed_, halComponent_);
 
             command_ = new RouterSocket();
             CommandPort = Bind(command_, options_.CommandPort);
@@ -194,9 +197,11 @@ namespace Solsarel.Stubs.Controller
         }
 
         /// <summary>
-        /// An XPUB socket hands up one frame per (un)subscription: 1 or 0, then the topic.
+        /// An XPUB socket hands up one frame per (un)subscription: 1 or 0, then the topic. A
+        /// manual XPUB socket (manual) takes the (un)subscription only when told, here.
         /// </summary>
-        private static void Subscription(NetMQSocket socket, Action<string> subscribed, HashSet<string> topics)
+        private static void Subscription(NetMQSocket socket, Action<string> subscribed, HashSet<string> topics,
+            XPublisherSocket manual = null)
         {
             var frame = socket.ReceiveFrameBytes();
             if (frame.Length == 0)
@@ -204,9 +209,11 @@ namespace Solsarel.Stubs.Controller
             var topic = Encoding.UTF8.GetString(frame, 1, frame.Length - 1);
             if (frame[0] == 0)
             {
+                manual?.Unsubscribe(topic);
                 topics?.Remove(topic);
                 return;
             }
+            manual?.Subscribe(topic);
             topics?.Add(topic);
             subscribed(topic);
         }
@@ -563,8 +570,10 @@ namespace Solsarel.Stubs.Controller
         }
 
         /// <summary>
-        /// A bind creates the component with the client's pins (a pin bound again keeps its
-        /// handle); a set-pin takes the value and sends it back to the component's subscribers.
+        /// A bind creates the component with the client's pins, or, for a component that exists,
+        /// is refused unless it names the same pins with the same types (the component and its
+        /// values stay as they are); either way the component goes to its subscribers in full. A
+        /// set-pin takes the value and sends it back to the component's subscribers.
         /// </summary>
         private void HalCommand(Container request, Action<Container> reply)
         {
@@ -572,16 +581,27 @@ namespace Solsarel.Stubs.Controller
             {
                 foreach (var bound in request.Comps)
                 {
-                    halComponents_.TryGetValue(bound.Name, out var previous);
-                    var pins = new List<Pin>();
-                    foreach (var pin in bound.Pins)
+                    if (halComponents_.TryGetValue(bound.Name, out var existing))
                     {
-                        var copy = Serializer.DeepClone(pin);
-                        copy.Handle = previous?.FirstOrDefault(p => p.Name == pin.Name)?.Handle ?? nextHandle_++;
-                        halHandles_[copy.Handle] = bound.Name;
-                        pins.Add(copy);
+                        var mismatch = PinSetMismatch(bound, existing);
+                        if (mismatch != null)
+                        {
+                            reply(new Container { Type = ContainerType.MtError, Notes = { $"Component {bound.Name}: {mismatch}" } });
+                            continue;
+                        }
                     }
-                    halComponents_[bound.Name] = pins;
+                    else
+                    {
+                        var pins = new List<Pin>();
+                        foreach (var pin in bound.Pins)
+                        {
+                            var copy = Serializer.DeepClone(pin);
+                            copy.Handle = nextHandle_++;
+                            halHandles_[copy.Handle] = bound.Name;
+                            pins.Add(copy);
+                        }
+                        halComponents_[bound.Name] = pins;
+                    }
                     if (halSubscribed_.Contains(bound.Name))
                         PublishHalComponent(bound.Name);
                 }
@@ -615,6 +635,24 @@ namespace Solsarel.Stubs.Controller
                 update.Pins.Add(echo);
                 Publish(halComponent_, name, update);
             }
+        }
+
+        /// <summary>
+        /// Why a bind does not match the existing component's pins (names and types), or null.
+        /// </summary>
+        private static string PinSetMismatch(Component bound, List<Pin> existing)
+        {
+            if (bound.Pins.Count != existing.Count)
+                return $"pin count mismatch: {existing.Count} here, {bound.Pins.Count} requested";
+            foreach (var pin in bound.Pins)
+            {
+                var match = existing.FirstOrDefault(p => p.Name == pin.Name);
+                if (match == null)
+                    return $"pin {pin.Name} does not exist";
+                if (match.Type != pin.Type)
+                    return $"pin {pin.Name} type mismatch";
+            }
+            return null;
         }
 
         #endregion

@@ -5,8 +5,8 @@
 # - Debian's openssh-server on a free port, for a user with a password that this run makes. The
 #   user is shut in a root folder of the run (sshd's ChrootDirectory), which is the controller's
 #   file system: /tmp, /opt, /etc/linuxcnc, /flash, /home/..., and /var/lib/controller, where the
-#   plain stand-in commands of bin/ (first on PATH there) keep the device's state. Busybox gives
-#   the shell and the everyday commands. Nothing run over SSH or SFTP reaches this machine's
+#   plain stand-in commands of commands/ (first on PATH there) keep the device's state. Dash is the
+#   shell, busybox gives the everyday commands. Nothing run over SSH or SFTP reaches this machine's
 #   files, clock, packages or services.
 # - Debian's vsftpd on a free port: anonymous FTP with upload and delete in one folder of the run,
 #   the controller's file service.
@@ -48,7 +48,7 @@ if [ ${#missing[@]} -gt 0 ]; then
     fi
     apt-get update -qq >&2
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq --no-install-recommends "${missing[@]}" >&2
-    [ -n "$own_policy" ] && rm -f /usr/sbin/policy-rc.d
+    if [ -n "$own_policy" ]; then rm -f /usr/sbin/policy-rc.d; fi
 fi
 
 # A port of 127.0.0.1 that nothing listens on.
@@ -88,13 +88,20 @@ echo "$user" > "$run/user"
 
 # The controller's file system.
 mkdir -p "$root"/{bin,standin,dev,tmp,var/lib/controller,opt/scripts/boot,etc/linuxcnc,etc/udev/rules.d} \
-    "$root"/{flash,home/updateuser,home/mdadmn/machinekit/etc/linuxcnc,home/deviceadmin,home/svcuser} \
+    "$root"/{flash,home/updateuser,home/mdadmn/machinekit/etc/linuxcnc,home/svcuser} \
     "$root"/sys/kernel/config/device-tree/overlays
+# The shell is dash (with its libraries), since busybox's own shell runs its applets before
+# anything on PATH and so past the stand-ins; busybox gives the everyday commands.
+cp /bin/dash "$root/bin/sh"
+for lib in $(ldd /bin/dash | grep -o '/[^ ]*'); do
+    mkdir -p "$root$(dirname "$lib")"
+    cp -L "$lib" "$root$lib"
+done
 cp /bin/busybox "$root/bin/busybox"
 for applet in $(/bin/busybox --list); do
     [ -e "$root/bin/$applet" ] || ln -s busybox "$root/bin/$applet"
 done
-cp "$here"/bin/* "$root/standin/"
+cp "$here"/commands/* "$root/standin/"
 chmod 755 "$root"/standin/*
 mknod -m 666 "$root/dev/null" c 1 3
 chmod 1777 "$root/tmp"

@@ -19,6 +19,16 @@ namespace Bellefen.Core
         /// </summary>
         public event EventHandler HomingStatusChanged;
 
+        /// <summary>
+        /// Raised after an update that changed Enabled or Fault.
+        /// </summary>
+        public event EventHandler EnableStatusChanged;
+
+        /// <summary>
+        /// Raised after an update that changed InPosition.
+        /// </summary>
+        public event EventHandler TrackingStatusChanged;
+
         public int Index { get; set; }
         public bool Enabled { get => enabled_; private set => RaiseAndSetIfChanged(ref enabled_, value); }
         public bool Fault { get => fault_; private set => RaiseAndSetIfChanged(ref fault_, value); }
@@ -33,12 +43,17 @@ namespace Bellefen.Core
         {
             var wasHomed = homed_;
             var wasHoming = homing_;
+            var wasEnabled = enabled_;
+            var wasFault = fault_;
+            var wasInPosition = inPosition_;
             if (pb.ShouldSerializeEnabled()) Enabled = pb.Enabled;
             if (pb.ShouldSerializeFault()) Fault = pb.Fault;
             if (pb.ShouldSerializeHomed()) Homed = pb.Homed;
             if (pb.ShouldSerializeHoming()) Homing = pb.Homing;
             if (pb.ShouldSerializeInpos()) InPosition = pb.Inpos;
             if (wasHomed != homed_ || wasHoming != homing_) HomingStatusChanged?.Invoke(this, EventArgs.Empty);
+            if (wasEnabled != enabled_ || wasFault != fault_) EnableStatusChanged?.Invoke(this, EventArgs.Empty);
+            if (wasInPosition != inPosition_) TrackingStatusChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

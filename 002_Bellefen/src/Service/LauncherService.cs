@@ -55,6 +55,10 @@ namespace Bellefen.Service
             // mtinstance_.Services.
             mtinstance_ = mtinstance ?? throw new ArgumentNullException(nameof(mtinstance));
 
+            // Created before any subscription below, since a message or discovery change that
+            // arrives during construction runs a handler that uses it.
+            launchers_ = new SourceCache<Launcher, string>(x => x.Name);
+
             // Setup Launcher (statuspoll) socket
             launcherChannel_ = new SubscriberChannel(
                 LAUNCHER_TOPIC,
@@ -124,10 +128,6 @@ namespace Bellefen.Service
                     }
                 }
             });
-
-            // Created after every subscription above; a message or discovery change that arrives
-            // during construction could run a handler before this field is set.
-            launchers_ = new SourceCache<Launcher, string>(x => x.Name);
 
             // Disposing releases only the subscriptions. The channels and the cache are not
             // disposed here.

@@ -193,8 +193,7 @@ namespace TechEditor.Startup
 			Locator.CurrentMutable.Register(() => new UniqueEntityEntryView(), typeof(IViewFor<UniqueEntityEntryVm<ThcEdgeDetectSetting>>));
 			Locator.CurrentMutable.Register(() => new MaterialEntryView(), typeof(IViewFor<MaterialEntryVm>));
 			Locator.CurrentMutable.Register(() => new ConsumableGroupEntryView(), typeof(IViewFor<ConsumableGroupEntryVm>));
-			// The alias entry reuses the consumable group entry view.
-			Locator.CurrentMutable.Register(() => new ConsumableGroupEntryView(), typeof(IViewFor<ConsumableGroupAliasEntryVm>));
+			Locator.CurrentMutable.Register(() => new ConsumableGroupAliasEntryView(), typeof(IViewFor<ConsumableGroupAliasEntryVm>));
 			Locator.CurrentMutable.Register(() => new CutSettingTableEntryView(), typeof(IViewFor<CutSettingTableEntryVm>));
 			Locator.CurrentMutable.Register(() => new ThcEdgeDetectSettingTableEntryView(), typeof(IViewFor<ThcEdgeDetectSettingTableEntryVm>));
 		}

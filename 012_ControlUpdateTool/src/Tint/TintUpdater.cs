@@ -248,7 +248,7 @@ namespace ControlUpdateTool.Tint
 
             this.remoteFileRepository_.Synchronize();
 
-            var cpCmd = new ControlSshCommand("Copying new gain file", "sudo cp " + this.remoteFileRepository_.RemoteRoot.Path + "/" + backGainName + " /home/deviceadmin/", subsystem: false);
+            var cpCmd = new ControlSshCommand("Copying new gain file", "sudo cp " + this.remoteFileRepository_.RemoteRoot.Path + "/" + backGainName + " /home/svcuser/", subsystem: false);
             this.remoteHandler_.Execute(cpCmd);
 
             return this.QueryGains();

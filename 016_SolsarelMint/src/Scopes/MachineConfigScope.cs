@@ -61,7 +61,7 @@ namespace Solsarel.Mint.Scopes
             // NullReferenceException.
             Axes = (config.Components.FirstOrDefault(x => x is MachineAxesConfig) as MachineAxesConfig).Axes;
             // Null when no axis has the rotary render role.
-            RotaryAxis = Axes.FirstOrDefault(x => x.RenderRole.Value == AxisRenderRole.Rotary);
+            RotaryAxis = Axes.FirstOrDefault(x => x.RenderRole.Value == AxisRenderRole.RotaryChuck);
 
             // Example: machine name "Big Table" with uuid "a1-b2-c3" gives "bigtable_c3"; only the
             // last uuid segment is used.

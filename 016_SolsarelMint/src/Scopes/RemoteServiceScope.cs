@@ -3,6 +3,7 @@ using Bellefen.Core;
 using Bellefen.Service;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 
@@ -55,6 +56,31 @@ namespace Solsarel.Mint.Scopes
         public IEnumerable<IService> RequiredServices { get; private set; }
 
         /// <summary>
+        /// The controller's file service; not required, so the other services start without it.
+        /// </summary>
+        public IRemoteFileService FileClient { get; private set; }
+
+        /// <summary>
+        /// The local EtherCAT master configuration that is uploaded to the controller.
+        /// </summary>
+        public FileInfo MksConfigFileObservable { get; set; }
+
+        public EthercatRemoteConfig MksRemoteConfig { get; } = new EthercatRemoteConfig();
+
+        /// <summary>
+        /// The item the controller lists once the local EtherCAT configuration has arrived.
+        /// </summary>
+        public RemoteFileItem MksLocalFileItemObservable =>
+            MksConfigFileObservable == null ? null : RemoteFileItem.FromLocalFile(MksConfigFileObservable);
+
+        /// <summary>
+        /// Local and remote directories kept in step with the controller.
+        /// </summary>
+        public List<RemoteDirectoryMap> DirMapIrp { get; } = new List<RemoteDirectoryMap>();
+
+        public RemoteNcWatcherScope NcFilesWatcherScope { get; set; }
+
+        /// <summary>
         /// Connects the tick and starts the poller; discovery starts only when a manager exists.
         /// </summary>
         public void StartEarlyServices()
@@ -75,6 +101,7 @@ namespace Solsarel.Mint.Scopes
 
         public void StopRemoteServices()
         {
+            NcFilesWatcherScope?.Dispose();
         }
 
         /// <summary>
@@ -89,6 +116,7 @@ namespace Solsarel.Mint.Scopes
             RemoteMessageService = new RemoteMessageService("message", true, ServiceTick, Poller, minstance);
 
             HalService = new HalRemoteService("hal", true, halComponents, ServiceTick, Poller, minstance);
+            FileClient = new RemoteFileService("file", false, minstance);
 
             RequiredServices = new List<IService> {
                 StatusService,

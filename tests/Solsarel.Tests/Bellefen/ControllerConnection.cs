@@ -115,16 +115,21 @@ namespace Solsarel.Tests.Bellefen
             WaitUntil(() => Status.TaskStatusTopic.TaskState == TaskState.On && Status.TaskStatusTopic.TaskMode == mode, "machine on");
         }
 
+        /// <summary>
+        /// The ticks and the poller stop first, so no reply, update or timeout reaches a service
+        /// while it is taken down: a command sent from such a callback after its service is gone
+        /// would find the poller disposed.
+        /// </summary>
         public void Dispose()
         {
+            tickConnection_.Dispose();
+            Poller.Stop();
             Hal.Dispose();
             Messages.Dispose();
             Status.Dispose();
             Command.Dispose();
             Launchers.Dispose();
             Discovery.Dispose();
-            tickConnection_.Dispose();
-            Poller.Stop();
             Poller.Dispose();
             Host.Stop();
         }

@@ -60,9 +60,10 @@ namespace Solsarel.Tests.Bellefen
 
             c.SendCompleted(cb => c.Command.SendEmcTaskPlanExecute("G0 X12.5 Y-3 (rapid)", cb, 5000));
 
+            // Motion and interpreter status are separate topics, each may arrive first.
             var motion = c.Status.MotionStatusTopic;
-            ControllerConnection.WaitUntil(() => motion.Position.X == 12.5 && motion.Position.Y == -3.0, "MDI position");
-            Assert.Equal("G0 X12.5 Y-3 (rapid)", c.Status.InterpStatusTopic.Command);
+            ControllerConnection.WaitUntil(() => motion.Position.X == 12.5 && motion.Position.Y == -3.0
+                && c.Status.InterpStatusTopic.Command == "G0 X12.5 Y-3 (rapid)", "MDI position and command");
         }
 
         [Fact]

@@ -60,8 +60,8 @@ namespace Solsarel.Tests.Machine
 
             Set("n0.config-error", 3);
             Set("n0.actual-count", 0);
-            ControllerConnection.WaitUntil(() => diagnostics.ReadStatus()[0].Faulted, "topology fault");
-            Assert.StartsWith("Expected devices: 1; responding: 0.", diagnostics.ReadStatus()[0].Detail);
+            ControllerConnection.WaitUntil(() => diagnostics.ReadStatus()[0] is var s && s.Faulted
+                && s.Detail.StartsWith("Expected devices: 1; responding: 0."), "topology fault with no device responding");
             Assert.False(diagnostics.ReadStatus()[1].Ready);
         }
     }

@@ -50,14 +50,15 @@ namespace Solsarel.Tests.UpdateTool
             rig_.EthercatCatalog(new EthercatSlaveFileDescriptor("2", "EL7031", null, new VersionTuple(1, 2, 0), "el7031_1_2.efw", null, false, false, 0));
             var auto = Start(out var controller);
 
-            ControllerStandIn.WaitUntil(() => auto.AutoUpdateText?.StartsWith("Update complete") == true, "the update to complete: " + auto.AutoUpdateText);
+            ControllerStandIn.WaitUntil(() => auto.AutoUpdateText?.StartsWith("Update complete") == true || auto.AutoUpdateText?.StartsWith("ERROR") == true, "the update to end");
 
+            Assert.StartsWith("Update complete", auto.AutoUpdateText);
             Assert.Equal("2.1.0 (aarch64)", controller.CurrentControllerVersion.VersionString);
             Assert.Equal("1.4", ControllerStandIn.Get("/var/lib/controller/tint/version").Trim());
             Assert.Equal("el7031_1_2.efw", ControllerStandIn.Get("/var/lib/controller/ethercat/slave0.foe"));
             var commands = rig_.Commands;
             int Step(string part) => commands.FindIndex(c => c.Contains(part));
-            Assert.True(Step("dpkg -i") < Step("--firmware") && Step("--firmware") < Step("foe_write"), string.Join("\n", commands));
+            Assert.True(0 <= Step("dpkg -i") && Step("dpkg -i") < Step("--firmware") && Step("--firmware") < Step("foe_write"), string.Join("\n", commands));
         }
 
         [Fact]
@@ -68,7 +69,7 @@ namespace Solsarel.Tests.UpdateTool
             rig_.TintFirmware("burn_tint_1_4.henx");
             var auto = Start(out var controller);
 
-            ControllerStandIn.WaitUntil(() => auto.AutoUpdateText?.StartsWith("ERROR") == true, "the update to fail: " + auto.AutoUpdateText);
+            ControllerStandIn.WaitUntil(() => auto.AutoUpdateText?.StartsWith("ERROR") == true, "the update to fail");
 
             Assert.StartsWith("ERROR: Failed to apply control update", auto.AutoUpdateText);
             Assert.Equal(3, rig_.Commands.Count(c => c.Contains("tar -xvzf")));
@@ -108,6 +109,12 @@ namespace Solsarel.Tests.UpdateTool
             Assert.Equal((1.25, 0.04), (tint.CurrentTintGains.FirmwareGains.B, tint.CurrentTintGains.FirmwareGains.M));
             // The gains first read were kept as the backup.
             Assert.Equal((0.5, 0.02), (tint.CurrentTintGains.BackupFileGains.B, tint.CurrentTintGains.BackupFileGains.M));
+
+            // A new backup is where the board's script reads it, and restoring loads it.
+            tint.Execute(new TintCommand(TintCommandType.AssignBackupGains, new TintGainPair(m: 0.03, b: 2.5), false));
+            tint.Execute(new TintCommand(TintCommandType.RestoreGainsFromBackup, null, false));
+
+            Assert.Equal((2.5, 0.03), (tint.CurrentTintGains.FirmwareGains.B, tint.CurrentTintGains.FirmwareGains.M));
         }
 
         [Fact]

@@ -34,6 +34,8 @@ namespace Solsarel.Tests.UpdateTool
         public UpdateToolRig()
         {
             ControllerStandIn.Reset();
+            // The Bootstrapper makes the local staging folder before anything runs.
+            Directory.CreateDirectory(mirror_);
             Logger = new Logger(Schedulers);
             Handler = new RemoteUpdateCommandHandler(Schedulers, ControllerStandIn.Login(), Logger);
             Repository = new RemoteFileRepository(new SftpRemoteFileSystem(ControllerStandIn.Login()), mirror_, ControllerStandIn.UpdateFolder);

@@ -146,14 +146,14 @@ namespace Solsarel.Mint.Workspaces.Status {
         private void SetOverride(bool value) {
             commandHandler_.Execute(new MachineDeviceOutputOverrideCommand(
                 binding_.ChannelName,
-                value ? MachineDeviceOutputOverrideCommandType.ForceOutputOn
-                      : MachineDeviceOutputOverrideCommandType.ForceOutputOff));
+                value ? MachineDeviceOutputOverrideCommandType.ForceOn
+                      : MachineDeviceOutputOverrideCommandType.ForceOff));
         }
 
         private void ReleaseOverride() {
             commandHandler_.Execute(new MachineDeviceOutputOverrideCommand(
                 binding_.ChannelName,
-                MachineDeviceOutputOverrideCommandType.ReleaseOutputOverride));
+                MachineDeviceOutputOverrideCommandType.Release));
         }
     }
 }

@@ -407,7 +407,7 @@ namespace Solsarel.Mint.Workspaces.Status
 
          Title     = issue.Title;
          Detail    = issue.Detail;
-         Faulted   = issue.Severity == MachineAbortCauseHealthSeverity.Fault;
+         Faulted   = issue.Severity == MachineAbortCauseHealthSeverity.Faulted;
          Severity  = Faulted ? "Fault" : "Warn";
          // Whether the run is blocked comes from the issue itself and does not depend on its
          // severity.

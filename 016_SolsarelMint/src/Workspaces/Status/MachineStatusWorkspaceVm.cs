@@ -482,7 +482,7 @@ namespace Solsarel.Mint.Workspaces.Status
             // Idle counts as Ok. Any other run state is shown as Info, not as a warning.
             status.State = state == AutoControlRunState.Idle ?
                 MachineStatusValueState.Ok :
-                MachineStatusValueState.Info;
+                MachineStatusValueState.Active;
         }
 
         public void Dispose()
