@@ -626,9 +626,9 @@ namespace Solsarel.Mint {
                 localServices.GetScopeObject<ICommandHandler<MachineMdiCommand>>(),
                 localServices.GetScopeObject<AttachmentController>());
 
-            // Hold and latched both pause, loose resumes, and both cancel and escape stop. The
-            // primary attachment gets no enable stream. The secondary attachment follows the laser
-            // enable, or stays disabled when there is no laser component.
+            // Run resumes from the start line, step, pause, stop and reload main go to the auto
+            // controller with its enable streams. The laser toggle has no action; its enable
+            // follows the laser output, or stays off when there is no laser component.
             MachineKeyCommandRegistry keyCommandRegistry = MachineKeyCommandRegistry.CreateDefaultCatalog(
                 autoRun: () => autocont.SendRun(0),
                 autoStep: autocont.SendStep,

@@ -259,8 +259,10 @@ namespace Solsarel.Mint
         }
 
         /// <summary>
-        /// The toolbar entries every machine workspace shows: reset control, and the state of the
-        /// head breakaway and the laser pointer when the machine has them.
+        /// The toolbar entries every machine workspace shows: reset control, the NC program
+        /// flyout, and the state of the head breakaway and the laser pointer when the machine has
+        /// them. Entries are made when the set is applied, after the workspaces registered the
+        /// flyout.
         /// </summary>
         private MenuContributionSet CreateCommonMachineControlContributions(LocalServiceScope scope, IEnumerable<HalComponent> halComponents)
         {
@@ -282,6 +284,8 @@ namespace Solsarel.Mint
             {
                 Add("machine-reset", () => new MachineResetMenuEntry(resetHandler));
             }
+
+            Add("nc-program-flyout", () => new NcProgramFlyoutMenuCommand(scope.GetScopeObject<NcProgramFlyoutVm>()));
 
             var emergency = components.OfType<EmergencyHalComponent>().FirstOrDefault();
             if (emergency != null)

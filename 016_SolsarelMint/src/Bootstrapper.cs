@@ -326,6 +326,7 @@ namespace Solsarel.Mint
             // The remote service scope is keyed by the flash config UUID and uses the subnet and
             // host from the connection settings.
             await CreateRemoteServiceScope (startupWatcher, machHalComponents, subnet, hostnamestr, rootScope_.MachineConfigScope.FlashConfig.Uuid);
+            await StartServicesAsync (startupWatcher, rootScope_.RemoteServiceScope);
 
             // Services
             var sectionName = "Local Services";
