@@ -34,9 +34,13 @@ namespace Solsarel.Stubs.Controller
             // The sender holds 127.0.0.1:port, the address and port the client accepts answers from.
             // It is connected elsewhere so that it never takes the unicast answers meant for the
             // client's socket, bound to the same address and port.
+            // A free port (0) is taken before ReuseAddress is set: the system hands a reusing
+            // socket a port that other reusing sockets (another stand-in's) already hold.
             sender_ = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            sender_.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            if (port != 0)
+                sender_.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             sender_.Bind(new IPEndPoint(IPAddress.Loopback, port));
+            sender_.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             Port = ((IPEndPoint)sender_.LocalEndPoint).Port;
             if (!OperatingSystem.IsWindows())
                 sender_.Connect(new IPEndPoint(IPAddress.Loopback, 9));

@@ -20,6 +20,12 @@ using Xunit;
 
 namespace Solsarel.Tests.Plasma
 {
+    // The duty cycle is measured by a timer on the thread pool: run alone, away from the tests that
+    // keep pool threads waiting.
+    [CollectionDefinition(nameof(PlasmaRunTests), DisableParallelization = true)]
+    public class PlasmaRunTestsCollection { }
+
+    [Collection(nameof(PlasmaRunTests))]
     public class PlasmaRunTests
     {
         private readonly TestSchedulers schedulers_ = new TestSchedulers();
