@@ -49,7 +49,8 @@ namespace Solsarel.Tech.Plasma {
 
             // Any single match of id, name or abbreviation is enough, unlike Equals, which needs
             // all four to agree.
-            return Id == other.Id || Name.CompareLowerNoWhitespace(other.Name) || Abbreviation.CompareLowerNoWhitespace(other.Abbreviation);
+            // A blank abbreviation (a new entry's) matches none.
+            return Id == other.Id || Name.CompareLowerNoWhitespace(other.Name) || !string.IsNullOrWhiteSpace(Abbreviation) && Abbreviation.CompareLowerNoWhitespace(other.Abbreviation);
         }
 
         public override bool Equals(Gas other) {

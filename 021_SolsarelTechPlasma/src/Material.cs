@@ -723,10 +723,11 @@ namespace Solsarel.Tech.Plasma
             if (other is null) return false;
             if (ReferenceEquals(this, other)) return true;
             // Any one match counts: the same Id, or the same Name, or the same Abbreviation,
-            // compared ignoring case and whitespace. This is looser than Equals.
+            // compared ignoring case and whitespace; a blank abbreviation matches none. This is
+            // looser than Equals.
             return (Id == other.Id) ||
                    (Name.CompareLowerNoWhitespace(other.Name)) ||
-                   (Abbreviation.CompareLowerNoWhitespace(other.Abbreviation));
+                   (!string.IsNullOrWhiteSpace(Abbreviation) && Abbreviation.CompareLowerNoWhitespace(other.Abbreviation));
         }
 
         public override bool Equals(Material other)

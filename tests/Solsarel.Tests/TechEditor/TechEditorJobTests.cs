@@ -108,7 +108,6 @@ namespace Solsarel.Tests.TechEditor
             await gases.AddNew.Execute();
             await gases.AddNew.Execute();
             ((GasVm)gases.EditableVms[0]).NameVm = "Oxygen";
-            var names = GasNames(created);
 
             // The toolbar's save entry asks where a new repository goes.
             dialogs_.ChosenPaths.Enqueue(path);
@@ -124,8 +123,7 @@ namespace Solsarel.Tests.TechEditor
             await FileMenu("Open Plasma Repository");
             var opened = Assert.Single(main_.WorkspaceVm.Documents);
             Assert.Equal("Shop table", opened.Title);
-            Assert.Equal(new[] { "New Gas", "Oxygen" }, names);
-            Assert.Equal(names, GasNames(opened));
+            Assert.Equal(new[] { "New Gas (1)", "Oxygen" }, GasNames(opened));
         }
 
         [Fact]
@@ -134,13 +132,14 @@ namespace Solsarel.Tests.TechEditor
             await FileMenu("New Plasma Repository");
             await FileMenu("New Plasma Repository");
             var (first, second) = (main_.WorkspaceVm.Documents[0], main_.WorkspaceVm.Documents[1]);
+            // The new repository's tab is the one shown.
+            Assert.Same(second, main_.WorkspaceVm.ActiveDocumentVm);
             var gases = (UniqueEntityEntryVm<Gas>)first.GasesVm;
             await gases.AddNew.Execute();
             ((GasVm)gases.EditableVms[0]).NameVm = "Argon";
             gases.SelectedVms = gases.EditableVms.ToList();
             await gases.CopySelected.Execute();
 
-            main_.WorkspaceVm.ActiveDocumentVm = second;
             await ((UniqueEntityEntryVm<Gas>)second.GasesVm).Paste.Execute();
             Assert.Equal(new[] { "Argon" }, GasNames(second));
 
@@ -151,6 +150,7 @@ namespace Solsarel.Tests.TechEditor
             Assert.Equal(2, main_.WorkspaceVm.Documents.Count);
             await main_.WorkspaceVm.CloseCommand.Execute();
             Assert.Same(first, Assert.Single(main_.WorkspaceVm.Documents));
+            Assert.Same(first, main_.WorkspaceVm.ActiveDocumentVm);
             Assert.Equal(2, dialogs_.Questions.Count);
             Assert.Empty(Directory.GetFiles(dir_));
         }

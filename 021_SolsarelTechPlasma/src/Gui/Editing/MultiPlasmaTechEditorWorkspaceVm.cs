@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -69,6 +70,12 @@ namespace Solsarel.Tech.Plasma.Gui.Editing
                 this.WhenAnyValue(x => x.ActiveDocumentVm)
                     .ObserveOn(SchedulerProvider.Dispatcher)
                     .Subscribe(vm => Workspace.ActiveDocument = vm?.Model)
+                    .DisposeWith(disposables);
+
+                // A new, opened or remaining document the workspace makes active is the tab shown.
+                Workspace.WhenAnyValue(x => x.ActiveDocument)
+                    .ObserveOn(SchedulerProvider.Dispatcher)
+                    .Subscribe(doc => ActiveDocumentVm = Documents.FirstOrDefault(vm => vm.Model == doc))
                     .DisposeWith(disposables);
             });
         }
